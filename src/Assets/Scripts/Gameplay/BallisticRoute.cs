@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace AlneLin.Prototype
+{
+    public enum RouteState
+    {
+        NoTarget,
+        Unreachable,
+        Blocked,
+        OffTarget,
+        Ready
+    }
+
+    public interface ICargoReturnBuffer
+    {
+        void ReturnCargo(CargoType cargo);
+    }
+}

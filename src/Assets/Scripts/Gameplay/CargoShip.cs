@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace AlneLin.Prototype
+{
+    public enum ProductionCircuit { First, Second }
+}
