@@ -34,7 +34,7 @@ namespace AlneLin.Prototype
         [SerializeField]
         private GameObject flame;
 
-        public bool Active => State != FinaleState.Dormant;
+        public bool Active => State != FinaleState.Locked;
         public bool HasAim { get; private set; }
         public Vector3 AimDirection => aim - muzzle.position;
         public bool WillHit { get; private set; }
@@ -66,7 +66,7 @@ namespace AlneLin.Prototype
                 return;
             }
 
-            launchSpeed = shot.LaunchSpeed;
+            launchSpeed = shot.InitialVelocity.magnitude;
             State = FinaleState.Armed;
             if (storage.Blocks == 0)
             {
@@ -77,7 +77,7 @@ namespace AlneLin.Prototype
 
         public void Restore(FinaleState saved)
         {
-            if (saved == FinaleState.Dormant)
+            if (saved == FinaleState.Locked)
             {
                 return;
             }
@@ -86,7 +86,7 @@ namespace AlneLin.Prototype
             if (BallisticTrajectory.TryCalculate(
                 muzzle.position, latch.Center, LaunchAngle.Low, out BallisticTrajectory shot))
             {
-                launchSpeed = shot.LaunchSpeed;
+                launchSpeed = shot.InitialVelocity.magnitude;
             }
 
             State = saved;
@@ -221,7 +221,7 @@ namespace AlneLin.Prototype
             // or the floor, telling the player a miss is coming before they
             // commit cargo. On Hard it stays hidden.
             shot = BallisticTrajectory.Launch(
-                muzzle.position, aim - muzzle.position, Angle, launchSpeed * Power);
+                muzzle.position, aim - muzzle.position, Angle, launchSpeed * Power, FloorHeight);
             WillHit = shot.TryHit(latch.Hitbox, PreviewSegments, out float impact);
             if (WillHit)
                 shot = shot.Until(impact);

@@ -413,7 +413,7 @@ namespace AlneLin.Prototype
                 StartPlacement(next.Value);
                 if (next.Value == BuildingKind.Drill)
                     view.GetComponent<PhaseOneCamera>().FocusAt(
-                        grid.AvailableDrillCenter(), pitch: -11f);
+                        grid.AvailableDrillCenter(), azimuth: -11f);
                 return;
             }
             PhaseOneBuilding route = SecondaryRouteToConfigure();
@@ -422,14 +422,14 @@ namespace AlneLin.Prototype
                 CancelTool();
                 Select(route);
                 view.GetComponent<PhaseOneCamera>().FocusAt(route.transform.position,
-                    pitch: -11f);
+                    azimuth: -11f);
                 if (route.Processor && route.Processor.Recipe != CargoType.MineralSample)
                     route.Processor.ToggleRecipe();
                 ChooseTarget();
                 return;
             }
             view.GetComponent<PhaseOneCamera>().FocusAt(
-                ship.transform.position, pitch: -11f);
+                ship.transform.position, azimuth: -11f);
             SetMessage("Обе цепочки настроены. Доставляйте образцы и кислород до заполнения квоты справа.");
         }
 
@@ -1084,7 +1084,7 @@ namespace AlneLin.Prototype
                 Select(null);
                 view.GetComponent<PhaseOneCamera>().FocusAt(
                     (ship.transform.position + storage.transform.position) * 0.5f,
-                    pitch: -11f);
+                    azimuth: -11f);
                 finale.Unlock();
                 RefreshPower();
             }

@@ -1,0 +1,80 @@
+// Stand-in for the Unity engine, written for this game (AlneLin lunar base): Coroutine and the yield instructions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly IEnumerator routine;
+        internal bool done;
+        internal int resumeFrame;
+        internal float resumeTime = float.NegativeInfinity;
+        internal bool realtime;
+        internal Func<bool> until;
+        internal Coroutine waitFor;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            this.owner = owner;
+            this.routine = routine;
+            stack.Push(routine);
+        }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float m_Seconds;
+
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+
+    public sealed class WaitForSecondsRealtime : YieldInstruction
+    {
+        internal readonly float m_Seconds;
+
+        public WaitForSecondsRealtime(float time) { m_Seconds = time; }
+
+        public float waitTime => m_Seconds;
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current => null;
+
+        public bool MoveNext() => keepWaiting;
+
+        public virtual void Reset() { }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+
+        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
+
+        public override bool keepWaiting => !m_Predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+
+        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
+
+        public override bool keepWaiting => m_Predicate();
+    }
+}

@@ -1,0 +1,235 @@
+// Stand-in for the Unity engine, written for this game (AlneLin lunar base): Quaternion (Unity's ZXY Euler order).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Quaternion : IEquatable<Quaternion>
+    {
+        public const float kEpsilon = 1E-06f;
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+
+        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
+
+        public Quaternion normalized => Normalize(this);
+        public void Normalize() { this = Normalize(this); }
+
+        public static Quaternion Normalize(Quaternion q)
+        {
+            float mag = (float)Math.Sqrt(Dot(q, q));
+            if (mag < Mathf.Epsilon) return identity;
+            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+        }
+
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+        public static Quaternion operator *(Quaternion lhs, Quaternion rhs) => new Quaternion(
+            lhs.w * rhs.x + lhs.x * rhs.w + lhs.y * rhs.z - lhs.z * rhs.y,
+            lhs.w * rhs.y + lhs.y * rhs.w + lhs.z * rhs.x - lhs.x * rhs.z,
+            lhs.w * rhs.z + lhs.z * rhs.w + lhs.x * rhs.y - lhs.y * rhs.x,
+            lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
+
+        public static Vector3 operator *(Quaternion rotation, Vector3 point)
+        {
+            float x2 = rotation.x * 2f, y2 = rotation.y * 2f, z2 = rotation.z * 2f;
+            float xx = rotation.x * x2, yy = rotation.y * y2, zz = rotation.z * z2;
+            float xy = rotation.x * y2, xz = rotation.x * z2, yz = rotation.y * z2;
+            float wx = rotation.w * x2, wy = rotation.w * y2, wz = rotation.w * z2;
+            return new Vector3(
+                (1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
+                (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
+                (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
+        }
+
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 0.999999f;
+        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
+
+        public static Quaternion Inverse(Quaternion q)
+        {
+            float n = Dot(q, q);
+            if (n < Mathf.Epsilon) return identity;
+            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+        }
+
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            Vector3 n = axis.normalized;
+            if (n.sqrMagnitude < 0.5f) return identity;
+            float half = angle * Mathf.Deg2Rad * 0.5f;
+            float s = (float)Math.Sin(half);
+            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
+        }
+
+        public void ToAngleAxis(out float angle, out Vector3 axis)
+        {
+            Quaternion q = Normalize(this);
+            if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
+            angle = 2f * (float)Math.Acos(Math.Min(1f, q.w)) * Mathf.Rad2Deg;
+            float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
+            axis = s > 1E-4f ? new Vector3(q.x / s, q.y / s, q.z / s) : Vector3.right;
+        }
+
+        public static Quaternion Euler(float x, float y, float z)
+        {
+            float hx = x * Mathf.Deg2Rad * 0.5f, hy = y * Mathf.Deg2Rad * 0.5f, hz = z * Mathf.Deg2Rad * 0.5f;
+            var qx = new Quaternion((float)Math.Sin(hx), 0f, 0f, (float)Math.Cos(hx));
+            var qy = new Quaternion(0f, (float)Math.Sin(hy), 0f, (float)Math.Cos(hy));
+            var qz = new Quaternion(0f, 0f, (float)Math.Sin(hz), (float)Math.Cos(hz));
+            return qy * qx * qz;
+        }
+
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                Quaternion q = Normalize(this);
+                double qx = q.x, qy = q.y, qz = q.z, qw = q.w;
+                double m00 = 1 - 2 * (qy * qy + qz * qz), m01 = 2 * (qx * qy - qw * qz), m02 = 2 * (qx * qz + qw * qy);
+                double m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz), m12 = 2 * (qy * qz - qw * qx);
+                double m22 = 1 - 2 * (qx * qx + qy * qy);
+                double sx = Math.Clamp(-m12, -1.0, 1.0);
+                double ex, ey, ez;
+                if (Math.Abs(sx) < 0.9999995)
+                {
+                    ex = Math.Asin(sx);
+                    ey = Math.Atan2(m02, m22);
+                    ez = Math.Atan2(m10, m11);
+                }
+                else
+                {
+                    ex = sx > 0 ? Math.PI / 2 : -Math.PI / 2;
+                    ey = sx > 0 ? Math.Atan2(m01, m00) : Math.Atan2(-m01, m00);
+                    ez = 0;
+                }
+                return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
+            }
+            set => this = Euler(value);
+        }
+
+        private static float Wrap(double radians)
+        {
+            float deg = (float)(radians * 180.0 / Math.PI);
+            deg %= 360f;
+            if (deg < 0f) deg += 360f;
+            if (deg >= 360f || Math.Abs(deg - 360f) < 1E-4f || Math.Abs(deg) < 1E-4f) deg = 0f;
+            return deg;
+        }
+
+        public static float Angle(Quaternion a, Quaternion b)
+        {
+            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
+            return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+        }
+
+        public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+        {
+            Vector3 from = fromDirection.normalized, to = toDirection.normalized;
+            if (from.sqrMagnitude < 0.5f || to.sqrMagnitude < 0.5f) return identity;
+            float dot = Vector3.Dot(from, to);
+            if (dot < -0.999999f)
+            {
+                Vector3 axis = Vector3.Cross(Vector3.right, from);
+                if (axis.sqrMagnitude < 1E-6f) axis = Vector3.Cross(Vector3.up, from);
+                return AngleAxis(180f, axis);
+            }
+            Vector3 c = Vector3.Cross(from, to);
+            return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
+        }
+
+        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
+
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            Vector3 f = forward.normalized;
+            if (f.sqrMagnitude < 0.5f) return identity;
+            Vector3 r = Vector3.Cross(upwards, f);
+            if (r.sqrMagnitude < 1E-10f) return FromToRotation(Vector3.forward, f);
+            r = r.normalized;
+            Vector3 u = Vector3.Cross(f, r);
+            return FromBasis(r, u, f);
+        }
+
+        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
+        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
+
+        internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+        {
+            float m00 = r.x, m01 = u.x, m02 = f.x;
+            float m10 = r.y, m11 = u.y, m12 = f.y;
+            float m20 = r.z, m21 = u.z, m22 = f.z;
+            float trace = m00 + m11 + m22;
+            Quaternion q;
+            if (trace > 0f)
+            {
+                float s = (float)Math.Sqrt(trace + 1f) * 2f;
+                q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+            }
+            else if (m00 > m11 && m00 > m22)
+            {
+                float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f;
+                q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+            }
+            else if (m11 > m22)
+            {
+                float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f;
+                q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+            }
+            else
+            {
+                float s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
+                q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
+            }
+            return Normalize(q);
+        }
+
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+
+        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+        }
+
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+
+        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            a = Normalize(a);
+            b = Normalize(b);
+            float dot = Dot(a, b);
+            if (dot < 0f)
+            {
+                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+                dot = -dot;
+            }
+            if (dot > 0.9995f) return LerpUnclamped(a, b, t);
+            double theta = Math.Acos(Math.Min(dot, 1f));
+            double sin = Math.Sin(theta);
+            float wa = (float)(Math.Sin((1 - t) * theta) / sin), wb = (float)(Math.Sin(t * theta) / sin);
+            return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
+        }
+
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = Angle(from, to);
+            if (angle == 0f) return to;
+            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
+        }
+
+        public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
+        public override bool Equals(object other) => other is Quaternion q && Equals(q);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
+    }
+}

@@ -1,0 +1,146 @@
+// Stand-in for the Unity engine, written for this game (AlneLin lunar base): TerrainData (a height field) and TerrainCollider.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class TerrainData : Object
+    {
+        private Vector3 m_Size = new Vector3(1000f, 600f, 1000f);
+        private int m_Resolution = 33;
+        private float[,] m_Heights = new float[33, 33];
+
+        public Vector3 size { get => m_Size; set => m_Size = value; }
+
+        public int heightmapResolution
+        {
+            get => m_Resolution;
+            set
+            {
+                m_Resolution = Math.Max(2, value);
+                m_Heights = new float[m_Resolution, m_Resolution];
+            }
+        }
+
+        public Vector3 heightmapScale => new Vector3(m_Size.x / (m_Resolution - 1), m_Size.y, m_Size.z / (m_Resolution - 1));
+
+        public void SetHeights(int xBase, int yBase, float[,] heights)
+        {
+            for (int y = 0; y < heights.GetLength(0); y++)
+                for (int x = 0; x < heights.GetLength(1); x++)
+                {
+                    int row = yBase + y, column = xBase + x;
+                    if (row < 0 || column < 0 || row >= m_Resolution || column >= m_Resolution) continue;
+                    m_Heights[row, column] = Mathf.Clamp01(heights[y, x]);
+                }
+        }
+
+        public float[,] GetHeights(int xBase, int yBase, int width, int height)
+        {
+            var result = new float[height, width];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    result[y, x] = m_Heights[Math.Clamp(yBase + y, 0, m_Resolution - 1), Math.Clamp(xBase + x, 0, m_Resolution - 1)];
+            return result;
+        }
+
+        public float GetHeight(int x, int y)
+            => m_Heights[Math.Clamp(y, 0, m_Resolution - 1), Math.Clamp(x, 0, m_Resolution - 1)] * m_Size.y;
+
+        public float GetInterpolatedHeight(float x, float y)
+        {
+            float fx = Mathf.Clamp01(x) * (m_Resolution - 1), fy = Mathf.Clamp01(y) * (m_Resolution - 1);
+            int x0 = Math.Min((int)fx, m_Resolution - 2), y0 = Math.Min((int)fy, m_Resolution - 2);
+            float tx = fx - x0, ty = fy - y0;
+            float a = m_Heights[y0, x0] + (m_Heights[y0, x0 + 1] - m_Heights[y0, x0]) * tx;
+            float b = m_Heights[y0 + 1, x0] + (m_Heights[y0 + 1, x0 + 1] - m_Heights[y0 + 1, x0]) * tx;
+            return (a + (b - a) * ty) * m_Size.y;
+        }
+
+        public Vector3 GetInterpolatedNormal(float x, float y)
+        {
+            float dx = 1f / (m_Resolution - 1), dy = dx;
+            float slopeX = (GetInterpolatedHeight(x + dx, y) - GetInterpolatedHeight(x - dx, y)) / (2f * dx * m_Size.x);
+            float slopeZ = (GetInterpolatedHeight(x, y + dy) - GetInterpolatedHeight(x, y - dy)) / (2f * dy * m_Size.z);
+            return new Vector3(-slopeX, 1f, -slopeZ).normalized;
+        }
+    }
+
+    public class TerrainCollider : Collider
+    {
+        private TerrainData m_TerrainData;
+
+        public TerrainData terrainData { get => m_TerrainData; set => m_TerrainData = value; }
+
+        internal override Bounds ComputeBounds()
+        {
+            Vector3 size = m_TerrainData != null ? m_TerrainData.size : Vector3.zero;
+            return new Bounds(transform.position + size * 0.5f, size);
+        }
+
+        internal override bool RaycastCollider(Ray ray, out float distance, out Vector3 normal)
+        {
+            distance = 0f;
+            normal = Vector3.zero;
+            if (m_TerrainData == null) return false;
+            Vector3 origin = transform.position, size = m_TerrainData.size;
+            if (size.x <= 0f || size.z <= 0f) return false;
+            const float margin = 0.01f;
+            Vector3 lo = origin - new Vector3(0f, margin, 0f), hi = origin + size + new Vector3(0f, margin, 0f);
+            if (!Bounds.IntersectSlab(ray.origin, ray.direction, lo, hi, out float enter, out _)) return false;
+            float exit = ExitDistance(ray, lo, hi);
+            enter = Math.Max(0f, enter);
+            if (exit < enter) return false;
+            int resolution = m_TerrainData.heightmapResolution;
+            float step = Math.Min(size.x, size.z) / (resolution - 1) * 0.125f;
+            int steps = Math.Min(100000, Math.Max(1, (int)Math.Ceiling((exit - enter) / step)));
+            step = (exit - enter) / steps;
+            float previousT = enter, previous = Above(ray.GetPoint(enter));
+            for (int i = 1; i <= steps; i++)
+            {
+                float t = enter + step * i;
+                float current = Above(ray.GetPoint(t));
+                if (previous > 0f && current <= 0f)
+                {
+                    float a = previousT, b = t;
+                    for (int k = 0; k < 32; k++)
+                    {
+                        float mid = (a + b) * 0.5f;
+                        if (Above(ray.GetPoint(mid)) > 0f) a = mid;
+                        else b = mid;
+                    }
+                    return Hit(ray, b, out distance, out normal);
+                }
+                previous = current;
+                previousT = t;
+            }
+            return false;
+        }
+
+        private bool Hit(Ray ray, float t, out float distance, out Vector3 normal)
+        {
+            Vector3 p = ray.GetPoint(t) - transform.position, size = m_TerrainData.size;
+            distance = t;
+            normal = m_TerrainData.GetInterpolatedNormal(p.x / size.x, p.z / size.z);
+            return true;
+        }
+
+        private float Above(Vector3 point)
+        {
+            Vector3 p = point - transform.position, size = m_TerrainData.size;
+            return p.y - m_TerrainData.GetInterpolatedHeight(p.x / size.x, p.z / size.z);
+        }
+
+        private static float ExitDistance(Ray ray, Vector3 lo, Vector3 hi)
+        {
+            float exit = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float d = ray.direction[i];
+                if (Math.Abs(d) < 1E-12f) continue;
+                float t = ((d > 0f ? hi[i] : lo[i]) - ray.origin[i]) / d;
+                exit = Math.Min(exit, t);
+            }
+            return exit;
+        }
+    }
+}

@@ -1,0 +1,123 @@
+// Stand-in for the Unity engine, written for this game (AlneLin lunar base): TMPro texts; sizes are estimated from character count and font size, no glyphs are laid out.
+using System;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public enum TextAlignmentOptions
+    {
+        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
+        Left = 513, Center = 514, Right = 516, Justified = 520,
+        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
+        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
+        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
+        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
+    }
+
+    public class TMP_FontAsset : ScriptableObject { }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        private const float CharacterWidth = .55f;
+        private const float LineHeight = 1.25f;
+        private static readonly Regex LineBreakTag = new Regex("<br\\s*/?>", RegexOptions.IgnoreCase);
+        private static readonly Regex Tag = new Regex("<[^<>]*>");
+
+        [SerializeField] private string m_text = string.Empty;
+        [SerializeField] private TMP_FontAsset m_fontAsset;
+        [SerializeField] private float m_fontSize = 36f;
+        [SerializeField] private float m_fontSizeMin = 18f;
+        [SerializeField] private float m_fontSizeMax = 72f;
+        [SerializeField] private bool m_enableAutoSizing;
+        [SerializeField] private bool m_isRichText = true;
+        [SerializeField] private bool m_enableWordWrapping = true;
+        [SerializeField] private TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
+
+        public virtual string text
+        {
+            get => m_text;
+            set
+            {
+                if (m_text == value) return;
+                m_text = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
+        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
+        public float fontSizeMin { get => m_fontSizeMin; set => m_fontSizeMin = value; }
+        public float fontSizeMax { get => m_fontSizeMax; set => m_fontSizeMax = value; }
+        public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
+        public bool richText { get => m_isRichText; set => m_isRichText = value; }
+        public bool enableWordWrapping { get => m_enableWordWrapping; set => m_enableWordWrapping = value; }
+        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
+
+        public float preferredWidth => GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity).x;
+        public float preferredHeight => GetPreferredValues(m_text, RectWidth(), float.PositiveInfinity).y;
+
+        public Vector2 GetPreferredValues() => GetPreferredValues(m_text, RectWidth(), float.PositiveInfinity);
+        public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_text, width, height);
+        public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, RectWidth(), float.PositiveInfinity);
+
+        public Vector2 GetPreferredValues(string text, float width, float height)
+        {
+            var size = m_enableAutoSizing ? m_fontSizeMax : m_fontSize;
+            return Measure(text, size, m_enableWordWrapping ? width : float.PositiveInfinity, m_isRichText);
+        }
+
+        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
+
+        protected override void OnPopulateMesh(VertexHelper vh) => vh.Clear();
+
+        private float RectWidth() => rectTransform != null ? rectTransform.rect.width : float.PositiveInfinity;
+
+        // Width: widest line x .55 x size; height: lines x 1.25 x size; greedy word wrapping at wrapWidth.
+        private static Vector2 Measure(string text, float size, float wrapWidth, bool richText)
+        {
+            if (string.IsNullOrEmpty(text) || size <= 0f) return Vector2.zero;
+            if (richText) text = Tag.Replace(LineBreakTag.Replace(text, "\n"), string.Empty);
+            text = text.Replace("\r", string.Empty);
+            var charWidth = CharacterWidth * size;
+            var maxChars = wrapWidth > 0f && !float.IsInfinity(wrapWidth) && !float.IsNaN(wrapWidth)
+                ? Math.Max(1, (int)(wrapWidth / charWidth + 1e-4f))
+                : int.MaxValue;
+            int lines = 0, widest = 0;
+            foreach (var paragraph in text.Split('\n'))
+            {
+                var line = 0;
+                var first = true;
+                foreach (var word in paragraph.Split(' '))
+                {
+                    var length = word.Length;
+                    var needed = first ? length : line + 1 + length;
+                    first = false;
+                    if (needed <= maxChars)
+                    {
+                        line = needed;
+                        continue;
+                    }
+                    if (line > 0)
+                    {
+                        widest = Math.Max(widest, line);
+                        lines++;
+                    }
+                    while (length > maxChars)
+                    {
+                        widest = Math.Max(widest, maxChars);
+                        lines++;
+                        length -= maxChars;
+                    }
+                    line = length;
+                }
+                widest = Math.Max(widest, line);
+                lines++;
+            }
+            return new Vector2(widest * charWidth, lines * LineHeight * size);
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+}
