@@ -125,16 +125,10 @@ namespace LunarHost
                 if (!target) return;
                 point = target.TryGetComponent(out Collider collider) ? collider.bounds.center : target.position;
             }
-            Camera camera = MainCamera();
+            Camera camera = Camera.main;
             if (!camera) { Console.Error.WriteLine("aim: no active camera"); return; }
-            Vector3 view = camera.WorldToViewportPoint(point);
-            Mouse.current.position.Set(new Vector2(view.x * 1280f, view.y * 720f));
-        }
-
-        private static Camera MainCamera()
-        {
-            Camera[] cameras = UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-            return cameras.FirstOrDefault(c => c.name == "Main Camera") ?? cameras.FirstOrDefault();
+            Vector3 screen = camera.WorldToScreenPoint(point);
+            Mouse.current.position.Set(new Vector2(screen.x, screen.y));
         }
 
         /// <summary>Active objects of the active scene, then the kept (DontDestroyOnLoad) ones, in hierarchy order.</summary>
@@ -173,6 +167,8 @@ namespace LunarHost
                     output.WriteLine($"[{node.name}]" + (button.interactable ? "" : " (disabled)"));
                 if (node.TryGetComponent(out Slider slider) && slider.isActiveAndEnabled)
                     output.WriteLine($"{node.name} = {slider.value.ToString("0.##", Invariant)}");
+                if (node.TryGetComponent(out ScrollRect scroll) && scroll.isActiveAndEnabled)
+                    output.WriteLine($"{node.name} position = {scroll.verticalNormalizedPosition.ToString("0.###", Invariant)}");
             }
         }
 

@@ -158,7 +158,7 @@ namespace LunarHost
             return box;
         }
 
-        public static UTexture Texture(string name) => Named(new UTexture(4, 4), name);
+        public static UTexture Texture(string name, int size = 4) => Named(new UTexture(size, size), name);
         public static UnityEngine.Sprite Sprite(string name) => Named(UnityEngine.Sprite.Create(Texture(name), new UnityEngine.Rect(0, 0, 4, 4), new Vector2(.5f, .5f)), name);
         public static UMaterial Material(string name) => Named(new UMaterial((Shader)null), name);
         public static UMesh Mesh(string name) => Named(new UMesh(), name);

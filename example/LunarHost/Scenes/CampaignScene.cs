@@ -33,8 +33,8 @@ namespace LunarHost
             lamps = Material("instrumentLights");
             lamps.SetColor("_EmissionColor", new Color(.2f, .85f, 1f));
             shotClip = new AnimationClip { name = "shot", length = .3f };
-            cargo = Piece("cargo");
-            block = Piece("block");
+            cargo = Piece("Cargo");
+            block = Piece("Block");
 
             var phase = Node("phase", root.transform, typeof(PhaseOneController)).GetComponent<PhaseOneController>();
             LaunchFinale finale = World(root.transform, phase);
@@ -69,7 +69,7 @@ namespace LunarHost
             W(grid, "minimumCell", new Vector2Int(-12, -12), "size", new Vector2Int(24, 24),
                 "deposit", new RectInt(-6, -4, 2, 2), "secondDeposit", new RectInt(-6, 2, 2, 2),
                 "iceDeposit", new RectInt(-6, 18, 2, 2), "secondIceDeposit", new RectInt(2, 18, 2, 2),
-                "relayPad", new RectInt(-5, 15, 1, 1), "secondRelayPad", new RectInt(3, 15, 1, 1),
+                "relayPad", new RectInt(-3, 15, 1, 1), "secondRelayPad", new RectInt(5, 15, 1, 1),
                 "iceFloor", 0f, "relayHeight", 3f,
                 "reserved", new[] { new RectInt(-2, -2, 4, 4), new RectInt(6, -3, 9, 6) });
             foreach (var (name, x, z) in new[] { ("deposit", -10f, -6f), ("secondDeposit", -10f, 6f), ("iceDeposit", -10f, 38f), ("secondIceDeposit", 6f, 38f) })
@@ -106,7 +106,7 @@ namespace LunarHost
             }
 
             var traffic = Node("traffic", root, typeof(CargoTraffic)).GetComponent<CargoTraffic>();
-            W(traffic, "crashMarker", Piece("crashMarker").gameObject);
+            W(traffic, "crashMarker", Piece("CrashMarker").gameObject);
 
             BoxCollider rocketBody = Box("rocket", root, V(25, 0, 0), V(3, 14, 3));
             rocketBody.center = V(0, 7, 0);
@@ -132,7 +132,7 @@ namespace LunarHost
                 "liftoffDust", Node("liftoffDust", ambience.transform, V(25, 0, 0), typeof(ParticleSystem)).GetComponent<ParticleSystem>(),
                 "finale", finale);
 
-            var site = Site("constructionSite", prefabs);
+            var site = Site("ConstructionSite", prefabs);
             var preview = Site("placementPreview", root);
             preview.gameObject.SetActive(false);
 
@@ -199,8 +199,8 @@ namespace LunarHost
                     "solarHead", Node("solarHead", t, V(0, 1.5f, 0), typeof(MeshFilter), typeof(MeshRenderer)).transform);
                 return building;
             }
-            Transform receiver = Receiver("receiverPoint", t, V(0, small ? 2.2f : 2.6f, 0));
-            Transform launch = Cannon(t, small ? V(0, 2.6f, -.5f) : V(1, 2.2f, 1));
+            Transform receiver = Receiver("receiverPoint", t, small ? V(0, 2.2f, .6f) : V(0, 2.6f, 0));
+            Transform launch = Cannon(t, small ? V(0, 2.6f, -.8f) : V(1, 2.2f, 1));
             BallisticRoute output = Route("output", t, launch, cargo);
             Behaviour production;
             switch (kind)

@@ -66,9 +66,9 @@ namespace LunarHost
                 W(hud, name, button, name + "Label", Label(button));
             }
 
-            var tools = UiNode("tools", canvas, typeof(CampaignToolsView)).GetComponent<CampaignToolsView>();
+            var tools = Stretch(UiNode("tools", canvas, typeof(CampaignToolsView))).GetComponent<CampaignToolsView>();
             RectTransform aiming = Put(UiNode("aimingPanel", inspector), 0, -90, 280, 200);
-            Button dispatch = Put(Button("dispatchMode", production, ""), -560, 250, 150, 32);
+            Button dispatch = Put(Button("dispatchMode", tools.transform, ""), -560, 250, 150, 32);
             RectTransform tutorial = Put(UiNode("tutorial", production, typeof(ConsoleFrame)), 0, 190, 640, 90);
             RectTransform pausePanel = Panel("pausePanel", canvas);
             W(tools, "phase", phase, "portal", portal, "pausePanel", pausePanel.gameObject, "tutorial", tutorial.gameObject, "aimingPanel", aiming.gameObject,
@@ -80,8 +80,8 @@ namespace LunarHost
                 "bufferStatus", Put(Text("bufferStatus", inspector, ""), 0, 0, 260, 24), "routeStatus", Put(Text("routeStatus", inspector, ""), 0, -20, 260, 24),
                 "turnLeft", Put(Button("turnLeft", aiming, "◀ J"), -90, 80, 80, 30), "turnRight", Put(Button("turnRight", aiming, "L ▶"), 90, 80, 80, 30),
                 "aimStatus", Put(Text("aimStatus", aiming, ""), 0, 45, 260, 24), "shotPower", Put(Slider("shotPower", aiming, 1, 20, 8), 0, 15, 260, 20),
-                "powerValue", Put(Text("powerValue", aiming, ""), 0, -10, 260, 24), "testShot", Put(Button("testShot", aiming, "Автонастройка"), -65, -50, 125, 30),
-                "fire", Put(Button("fire", aiming, "Выстрелить"), 65, -50, 125, 30), "dispatchMode", dispatch, "dispatchModeLabel", Label(dispatch));
+                "powerValue", Put(Text("powerValue", aiming, ""), 0, -10, 260, 24), "testShot", Put(Button("testShot", tools.transform, "Автонастройка"), -560, 210, 150, 32),
+                "fire", Put(Button("fire", aiming, "Выстрелить"), 0, -50, 200, 30), "dispatchMode", dispatch, "dispatchModeLabel", Label(dispatch));
             pausePanel.gameObject.SetActive(false);
 
             RectTransform finalePanel = Stretch(UiNode("finalePanel", hud.transform));
@@ -91,7 +91,7 @@ namespace LunarHost
 
             var radio = Put(UiNode("radio", canvas, typeof(RadioView)), 380, 330, 300, 40).GetComponent<RadioView>();
             W(radio, "station", Put(Text("station", radio.transform, "Радио"), -60, 0, 180, 30),
-                "power", Put(Button("power", radio.transform, "Вкл"), 70, 0, 60, 30), "next", Put(Button("next", radio.transform, "»"), 130, 0, 40, 30));
+                "power", Put(Button("power", radio.transform, "Вкл"), 70, 0, 60, 30), "next", Put(Button("radio.next", radio.transform, "»"), 130, 0, 40, 30));
 
             CreditsRollView credits = Credits(canvas, portal);
             StoryCutsceneView story = Story(canvas, credits);
@@ -109,7 +109,7 @@ namespace LunarHost
                 "shotControls", shot.gameObject, "launch", Put(Button("launch", view.transform, ""), 0, -150, 280, 40),
                 "low", Put(Button("finale.low", shot, "30°"), -90, 60, 80, 30), "standard", Put(Button("finale.standard", shot, "45°"), 0, 60, 80, 30),
                 "high", Put(Button("finale.high", shot, "70°"), 90, 60, 80, 30), "power", Put(Slider("finale.power", shot, .4f, 1f, .7f), 0, 20, 260, 20),
-                "powerLabel", Put(Text("powerLabel", shot, ""), 0, -10, 260, 24), "fire", Put(Button("finale.fire", shot, "Выстрелить стройблоком"), 0, -55, 260, 34));
+                "powerLabel", Put(Text("finale.powerLabel", shot, ""), 0, -10, 260, 24), "fire", Put(Button("finale.fire", shot, "Выстрелить стройблоком"), 0, -55, 260, 34));
         }
 
         private static void Comms(Transform canvas, PhaseOneController phase, LaunchFinale finale, StoryCutsceneView story)

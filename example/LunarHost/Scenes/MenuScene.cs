@@ -22,7 +22,7 @@ namespace LunarHost
             At(radio, 480, 310, 300, 60);
             Wire(radio, "station", At(Text("station", radio.transform, "Радио"), 0, 0, 300, 30));
             Wire(radio, "power", At(Button("power", radio.transform, "Вкл/выкл"), -80, -30, 120, 26));
-            Wire(radio, "next", At(Button("next", radio.transform, "Следующая"), 80, -30, 120, 26));
+            Wire(radio, "next", At(Button("radio.next", radio.transform, "Следующая"), 80, -30, 120, 26));
 
             var menu = Stretch(UiNode("mainMenu", canvas, typeof(MainMenuView))).GetComponent<MainMenuView>();
             Text("gameTitle", menu.transform, "Лунная база · Фаза один");
@@ -101,7 +101,7 @@ namespace LunarHost
             {
                 RectTransform page = Stretch(UiNode($"beat{i + 1}.page", frame));
                 var panel = Stretch(UiNode($"beat{i + 1}.panel", page, typeof(CutscenePanel))).GetComponent<CutscenePanel>();
-                Wire(panel, "artwork", Texture($"intro{i + 1}"));
+                Wire(panel, "artwork", Texture($"intro{i + 1}", 1024));
                 Wire(panel, "outline", new[] { new Vector2(24, 30), new Vector2(1000, 12), new Vector2(1010, 990), new Vector2(40 + i * 20, 1000), new Vector2(12, 512) });
                 page.gameObject.SetActive(false);
                 return Make(beat, "Beat", "page", page.gameObject, "panel", panel, "heading", $"Глава {i + 1}",
@@ -125,7 +125,8 @@ namespace LunarHost
             RectTransform viewport = Stretch(UiNode("viewport", scroll.transform, typeof(RectMask2D)));
             RectTransform content = UiNode("content", viewport);
             content.anchorMin = new Vector2(0, 1);
-            content.anchorMax = content.pivot = Vector2.one;
+            content.anchorMax = Vector2.one;
+            content.pivot = new Vector2(.5f, 1);
             content.sizeDelta = new Vector2(0, 1800);
             scroll.viewport = viewport;
             scroll.content = content;

@@ -15,7 +15,9 @@ namespace LunarHost
             GameObject root = Root("LunarPrototype");
             Transform prefabs = Node("prefabs", root.transform).transform;
             prefabs.gameObject.SetActive(false);
-            Node("Main Camera", root.transform, new Vector3(0, 16, -24), typeof(Camera)).transform.rotation = Quaternion.Euler(32, 0, 0);
+            GameObject view = Node("Main Camera", root.transform, new Vector3(0, 16, -24), typeof(Camera));
+            view.transform.rotation = Quaternion.Euler(32, 0, 0);
+            view.tag = "MainCamera";
             Box("ground", root.transform, new Vector3(0, -.5f, 0), new Vector3(60, 1, 30));
 
             var drill = Box("drill", root.transform, new Vector3(-14, 1, 0), new Vector3(2, 2, 2)).gameObject.AddComponent<CargoExtractor>();

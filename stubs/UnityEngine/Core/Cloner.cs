@@ -14,10 +14,9 @@ namespace UnityEngine
         private static readonly Assembly s_Engine = typeof(Object).Assembly;
         private readonly Dictionary<object, object> m_Map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 
-        internal static Object Clone(Object original, Transform parent, bool hasParent, Vector3 position, Quaternion rotation, bool placed, bool worldStays = false)
+        internal static Object Clone(Object original, Transform parent, Vector3 position, Quaternion rotation, bool placed)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (hasParent && parent == null) parent = null;
             var cloner = new Cloner();
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
@@ -65,12 +64,6 @@ namespace UnityEngine
             {
                 rootTransform.m_Parent = parent;
                 parent.m_Children.Add(rootTransform);
-                if (worldStays)
-                {
-                    rootTransform.localScale = Vector3.Scale(worldScale, Inverse(parent.lossyScale));
-                    rootTransform.rotation = worldRot;
-                    rootTransform.position = worldPos;
-                }
             }
             else
             {
@@ -86,8 +79,6 @@ namespace UnityEngine
             if (root.activeInHierarchy) Engine.OnHierarchyActiveChanged(root, true);
             return (Object)cloner.m_Map[original];
         }
-
-        private static Vector3 Inverse(Vector3 v) => new Vector3(v.x == 0f ? 1f : 1f / v.x, v.y == 0f ? 1f : 1f / v.y, v.z == 0f ? 1f : 1f / v.z);
 
         private object CopyObject(object original)
         {
@@ -135,7 +126,7 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in FieldsOf(from.GetType()))
             {
-                f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType));
+                f.SetValue(to, CopyValue(f.GetValue(from)));
             }
         }
 
@@ -148,7 +139,7 @@ namespace UnityEngine
             return false;
         }
 
-        private object CopyValue(object value, Type declared)
+        private object CopyValue(object value)
         {
             if (value == null) return null;
             Type type = value.GetType();
@@ -161,7 +152,7 @@ namespace UnityEngine
                 if (!NeedsDeepCopy(type)) return value;
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!f.FieldType.IsPrimitive && !f.FieldType.IsEnum) f.SetValue(value, CopyValue(f.GetValue(value), f.FieldType));
+                    if (!f.FieldType.IsPrimitive && !f.FieldType.IsEnum) f.SetValue(value, CopyValue(f.GetValue(value)));
                 }
                 return value;
             }
@@ -170,15 +161,14 @@ namespace UnityEngine
             {
                 var copy = Array.CreateInstance(type.GetElementType(), array.Length);
                 m_Map[value] = copy;
-                for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), type.GetElementType()), i);
+                for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i)), i);
                 return copy;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
                 m_Map[value] = list;
-                Type element = type.GetGenericArguments()[0];
-                foreach (object item in (IList)value) list.Add(CopyValue(item, element));
+                foreach (object item in (IList)value) list.Add(CopyValue(item));
                 return list;
             }
             if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Dictionary<,>) || type.GetGenericTypeDefinition() == typeof(HashSet<>)))
@@ -186,19 +176,19 @@ namespace UnityEngine
                 object copy = Activator.CreateInstance(type);
                 m_Map[value] = copy;
                 MethodInfo add = type.GetMethod("Add");
-                Type[] args = type.GetGenericArguments();
+                int arity = type.GetGenericArguments().Length;
                 foreach (object item in (IEnumerable)value)
                 {
-                    if (args.Length == 1) add.Invoke(copy, new[] { CopyValue(item, args[0]) });
+                    if (arity == 1) add.Invoke(copy, new[] { CopyValue(item) });
                     else
                     {
                         Type pair = item.GetType();
-                        add.Invoke(copy, new[] { CopyValue(pair.GetProperty("Key").GetValue(item), args[0]), CopyValue(pair.GetProperty("Value").GetValue(item), args[1]) });
+                        add.Invoke(copy, new[] { CopyValue(pair.GetProperty("Key").GetValue(item)), CopyValue(pair.GetProperty("Value").GetValue(item)) });
                     }
                 }
                 return copy;
             }
-            if (type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false)) return CopyObject(value);
+            if (type.Assembly == s_Engine || (type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false))) return CopyObject(value);
             return value;
         }
 

@@ -38,20 +38,14 @@ namespace UnityEngine
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
     }
 
     public class Behaviour : Component
@@ -76,23 +70,15 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) return null;
             if (m_Destroyed || !m_GameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
                 return null;
             }
             return Engine.StartCoroutine(this, routine);
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var method = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return method == null ? null : StartCoroutine(method.Invoke(this, null) as IEnumerator);
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -103,28 +89,9 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
 
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
-
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time));
-
-        private IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Engine.Call(this, methodName);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            Engine.Call(instance, "Awake");
-            Engine.Call(instance, "OnEnable");
-            return instance;
-        }
     }
 }

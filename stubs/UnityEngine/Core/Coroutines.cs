@@ -17,7 +17,6 @@ namespace UnityEngine
         internal bool done;
         internal int resumeFrame;
         internal float resumeTime = float.NegativeInfinity;
-        internal bool realtime;
         internal Func<bool> until;
         internal Coroutine waitFor;
 
@@ -34,19 +33,6 @@ namespace UnityEngine
         internal readonly float m_Seconds;
 
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-    }
-
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-
-        public WaitForSecondsRealtime(float time) { m_Seconds = time; }
-
-        public float waitTime => m_Seconds;
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
     }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -67,14 +53,5 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
 
         public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-
-        public override bool keepWaiting => m_Predicate();
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
         private static readonly List<(Object target, float time)> s_PendingDestroy = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static float LevelLoadTime;
-
         internal static IReadOnlyList<GameObject> AllObjects => s_Objects;
 
         public static void Step(float deltaTime = 1f / 30f)
@@ -28,6 +26,7 @@ namespace UnityEngine
             Keyboard.current.Latch();
             Mouse.current.Latch();
             SceneManager.AdvanceLoading();
+            RunDestroys(); // destroys requested before this frame's scripts (e.g. in Awake during a scene load)
             RunStarts();
             RunMessage("Update");
             RunCoroutines();
@@ -50,8 +49,8 @@ namespace UnityEngine
             Keyboard.current.Clear();
             Mouse.current.Clear();
             Application.QuitRequested = false;
+            PlayerPrefs.Reload();
             SceneManager.Reset();
-            LevelLoadTime = 0f;
         }
 
         internal static void Register(GameObject go)
@@ -209,25 +208,23 @@ namespace UnityEngine
         private static void RunMessage(string message)
         {
             var targets = new List<(Component, MethodInfo)>();
-            foreach (GameObject root in s_Roots.ToArray())
-            {
-                if (root.m_Destroyed || !root.activeSelf) continue;
-                foreach (GameObject go in Subtree(root))
-                {
-                    if (!go.activeInHierarchy) continue;
-                    foreach (Component c in go.m_Components)
-                    {
-                        if (!c.m_Started || !c.m_EnabledCalled) continue;
-                        MethodInfo method = Find(c.GetType(), message);
-                        if (method != null) targets.Add((c, method));
-                    }
-                }
-            }
+            foreach (GameObject root in s_Roots.ToArray()) CollectTargets(root, message, targets);
             foreach (var (c, method) in targets)
             {
-                if (c.m_Destroyed || !c.m_EnabledCalled) continue;
-                Invoke(c, method);
+                if (!c.m_Destroyed && c.m_EnabledCalled) Invoke(c, method);
             }
+        }
+
+        private static void CollectTargets(GameObject go, string message, List<(Component, MethodInfo)> targets)
+        {
+            if (go.m_Destroyed || !go.activeSelf) return;
+            foreach (Component c in go.m_Components)
+            {
+                if (!c.m_Started || !c.m_EnabledCalled) continue;
+                MethodInfo method = Find(c.GetType(), message);
+                if (method != null) targets.Add((c, method));
+            }
+            foreach (Transform child in go.transform.m_Children) CollectTargets(child.m_GameObject, message, targets);
         }
 
         internal static MethodInfo Find(Type type, string name)
@@ -258,14 +255,6 @@ namespace UnityEngine
             {
                 Debug.LogException(failure.InnerException ?? failure);
                 return null;
-            }
-        }
-
-        internal static void SendToAll(GameObject go, string message)
-        {
-            foreach (Component c in go.m_Components.ToArray())
-            {
-                if (!c.m_Destroyed) Call(c, message);
             }
         }
 
@@ -399,12 +388,7 @@ namespace UnityEngine
                 switch (top.Current)
                 {
                     case WaitForSeconds wait:
-                        co.realtime = false;
                         co.resumeTime = Time.time + wait.m_Seconds;
-                        return;
-                    case WaitForSecondsRealtime wait:
-                        co.realtime = true;
-                        co.resumeTime = Time.unscaledTime + wait.m_Seconds;
                         return;
                     case Coroutine other:
                         if (other.done) continue;
@@ -430,7 +414,7 @@ namespace UnityEngine
         private static bool Ready(Coroutine co)
         {
             if (Time.frameCount < co.resumeFrame) return false;
-            if ((co.realtime ? Time.unscaledTime : Time.time) < co.resumeTime) return false;
+            if (Time.time < co.resumeTime) return false;
             if (co.waitFor != null && !co.waitFor.done) return false;
             if (co.until == null) return true;
             try

@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public Transform transform => m_Components.Count > 0 ? m_Components[0] as Transform : null;
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => m_Active;
 
         public bool activeInHierarchy
@@ -130,34 +128,11 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            GetComponents(list);
-            return list.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            if (m_Destroyed) return;
-            foreach (Component c in m_Components)
-            {
-                if (!c.m_Destroyed && c is T t) results.Add(t);
-            }
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        internal Component GetComponentInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
             Collect(type, includeInactive, list, true);
@@ -198,21 +173,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            if (m_Destroyed) return list.ToArray();
-            for (Transform t = transform; t != null; t = t.m_Parent)
-            {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
-                foreach (Component c in t.m_GameObject.m_Components)
-                {
-                    if (!c.m_Destroyed && c is T x) list.Add(x);
-                }
-            }
-            return list.ToArray();
-        }
-
         private void Collect(Type type, bool includeInactive, List<Component> list, bool first)
         {
             if (m_Destroyed || (!includeInactive && !activeInHierarchy)) return;
@@ -243,7 +203,5 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public void SendMessage(string methodName) => Engine.SendToAll(this, methodName);
     }
 }

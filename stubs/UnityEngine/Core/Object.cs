@@ -9,7 +9,7 @@ namespace UnityEngine
         private string m_Name = "";
         [NonSerialized] internal bool m_Destroyed;
         [NonSerialized] private int m_InstanceID;
-        [NonSerialized] private static int s_NextID;
+        private static int s_NextID;
 
         public Object() { m_InstanceID = ++s_NextID; }
 
@@ -23,8 +23,6 @@ namespace UnityEngine
         internal virtual void SetName(string value) { m_Name = value ?? ""; }
 
         internal bool IsAlive => !m_Destroyed;
-
-        public int GetInstanceID() => m_InstanceID;
 
         public override string ToString() => IsAlive ? $"{name} ({GetType().FullName})" : "null";
         public override int GetHashCode() => m_InstanceID;
@@ -45,33 +43,23 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false, default, default, false);
+            return (T)Cloner.Clone(original, null, default, default, false);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, true, default, default, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, true, default, default, false, worldPositionStays);
+            return (T)Cloner.Clone(original, parent, default, default, false);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false, position, rotation, true);
+            return (T)Cloner.Clone(original, null, position, rotation, true);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, true, position, rotation, true);
+            return (T)Cloner.Clone(original, parent, position, rotation, true);
         }
-
-        public static Object Instantiate(Object original) => Instantiate<Object>(original);
-        public static Object Instantiate(Object original, Transform parent) => Instantiate<Object>(original, parent);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Instantiate<Object>(original, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Instantiate<Object>(original, position, rotation, parent);
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
@@ -79,12 +67,6 @@ namespace UnityEngine
         {
             if (IsNull(obj)) return;
             Engine.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            Engine.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -110,13 +92,5 @@ namespace UnityEngine
             foreach (Object o in Engine.FindAll(typeof(T), includeInactive)) result.Add((T)o);
             return result.ToArray();
         }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in Engine.FindAll(type, false)) return o;
-            return null;
-        }
-
-        public static Object[] FindObjectsOfType(Type type) => new List<Object>(Engine.FindAll(type, false)).ToArray();
     }
 }

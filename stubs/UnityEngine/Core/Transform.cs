@@ -192,19 +192,11 @@ namespace UnityEngine
             this.position = position;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localRotation = localRotation;
-            this.localPosition = localPosition;
-        }
-
         public Vector3 TransformPoint(Vector3 point)
         {
             Vector3 p = localPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, point);
             return m_Parent != null ? m_Parent.TransformPoint(p) : p;
         }
-
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
@@ -212,15 +204,9 @@ namespace UnityEngine
             return InverseScale(Quaternion.Inverse(m_LocalRotation) * (p - localPosition));
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
 
         public Vector3 TransformVector(Vector3 vector)
         {
@@ -236,11 +222,6 @@ namespace UnityEngine
 
         private Vector3 InverseScale(Vector3 v) => new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
 
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             Quaternion q = Quaternion.Euler(eulers);
@@ -254,23 +235,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
         internal static void ReplaceWithRect(GameObject go)
@@ -302,14 +266,6 @@ namespace UnityEngine
             Vertical = 1
         }
 
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
-        }
-
         private Vector2 m_AnchorMin = new Vector2(.5f, .5f);
         private Vector2 m_AnchorMax = new Vector2(.5f, .5f);
         private Vector2 m_AnchoredPosition = Vector2.zero;
@@ -334,16 +290,6 @@ namespace UnityEngine
         {
             get => m_AnchoredPosition;
             set => m_AnchoredPosition = value;
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z);
-            set
-            {
-                m_AnchoredPosition = new Vector2(value.x, value.y);
-                m_LocalPosition.z = value.z;
-            }
         }
 
         public Vector2 sizeDelta
@@ -422,21 +368,6 @@ namespace UnityEngine
             Vector2 parentSize = HasRectParent ? ParentRect.size : Vector2.zero;
             if (axis == Axis.Horizontal) m_SizeDelta.x = size - parentSize.x * (m_AnchorMax.x - m_AnchorMin.x);
             else m_SizeDelta.y = size - parentSize.y * (m_AnchorMax.y - m_AnchorMin.y);
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
     }
 }

@@ -35,24 +35,11 @@ namespace UnityEngine
             Encapsulate(bounds.m_Center + bounds.m_Extents);
         }
 
-        public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
-        public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
-
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
-
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min, hi = max, olo = bounds.min, ohi = bounds.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
-
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
 
         public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 

@@ -55,17 +55,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -101,30 +90,12 @@ namespace UnityEngine
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = v.x; m.m11 = v.y; m.m22 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 c0 = q * new Vector3(s.x, 0f, 0f), c1 = q * new Vector3(0f, s.y, 0f), c2 = q * new Vector3(0f, 0f, s.z);
             return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f),
                 new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
         }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
         public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
 
@@ -182,30 +153,6 @@ namespace UnityEngine
             return inv;
         }
 
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            var m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
         public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
 
@@ -217,6 +164,6 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
         public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-        public override string ToString() => $"{GetRow(0)}\n{GetRow(1)}\n{GetRow(2)}\n{GetRow(3)}";
+        public override string ToString() => $"{GetColumn(0)} {GetColumn(1)} {GetColumn(2)} {GetColumn(3)}";
     }
 }

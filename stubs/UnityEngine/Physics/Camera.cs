@@ -18,7 +18,6 @@ namespace UnityEngine
         private float m_FarClipPlane = 1000f;
         private float m_Aspect = -1f;
         private float m_Depth;
-        private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
@@ -26,9 +25,7 @@ namespace UnityEngine
         public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
         public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
         public float depth { get => m_Depth; set => m_Depth = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() { m_Aspect = -1f; }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
 
@@ -59,8 +56,6 @@ namespace UnityEngine
             var local = new Vector3((2f * position.x - 1f) * half.x, (2f * position.y - 1f) * half.y, position.z);
             return transform.position + transform.rotation * local;
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {

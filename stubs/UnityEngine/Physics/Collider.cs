@@ -13,7 +13,7 @@ namespace UnityEngine
 
         internal bool InPhysicsScene => this && m_Enabled && gameObject != null && gameObject.activeInHierarchy;
 
-        public Bounds bounds => InPhysicsScene ? ComputeBounds() : new Bounds(transform != null ? transform.position : Vector3.zero, Vector3.zero);
+        public Bounds bounds => InPhysicsScene ? ComputeBounds() : default;
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {

@@ -21,8 +21,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 heightmapScale => new Vector3(m_Size.x / (m_Resolution - 1), m_Size.y, m_Size.z / (m_Resolution - 1));
-
         public void SetHeights(int xBase, int yBase, float[,] heights)
         {
             for (int y = 0; y < heights.GetLength(0); y++)
@@ -32,15 +30,6 @@ namespace UnityEngine
                     if (row < 0 || column < 0 || row >= m_Resolution || column >= m_Resolution) continue;
                     m_Heights[row, column] = Mathf.Clamp01(heights[y, x]);
                 }
-        }
-
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            var result = new float[height, width];
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                    result[y, x] = m_Heights[Math.Clamp(yBase + y, 0, m_Resolution - 1), Math.Clamp(xBase + x, 0, m_Resolution - 1)];
-            return result;
         }
 
         public float GetHeight(int x, int y)
