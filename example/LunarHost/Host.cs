@@ -49,7 +49,7 @@ namespace LunarHost
                     case "click": Click(arg); break;
                     case "slide": Slide(arg, Number(words, 2)); break;
                     case "key": Key(arg, Frame); break;
-                    case "hold": Key(arg, Number(words, 2)); break;
+                    case "hold": Hold(words); break;
                     case "mouse": Mouse.current.position.Set(new Vector2(Number(words, 1), Number(words, 2))); break;
                     case "aim": Aim(words); break;
                     case "left": Press(Mouse.current.leftButton.SetPressed); break;
@@ -92,6 +92,25 @@ namespace LunarHost
             key.SetPressed(false);
         }
 
+        /// <summary>hold KEY S, or hold left|right|middle S [X Y]: a mouse button held while the pointer moves to X Y (a drag).</summary>
+        private static void Hold(string[] words)
+        {
+            Mouse mouse = Mouse.current;
+            ButtonControl button = words[1] == "left" ? mouse.leftButton : words[1] == "right" ? mouse.rightButton
+                : words[1] == "middle" ? mouse.middleButton : null;
+            if (button == null) { Key(words[1], Number(words, 2)); return; }
+            Vector2 from = mouse.position.ReadValue();
+            Vector2 to = words.Length > 4 ? new Vector2(Number(words, 3), Number(words, 4)) : from;
+            int frames = Mathf.Max(1, Mathf.RoundToInt(Number(words, 2) / Frame));
+            button.SetPressed(true);
+            for (int frame = 1; frame <= frames && !Application.QuitRequested; frame++)
+            {
+                Engine.Step(Frame);
+                mouse.position.Set(Vector2.Lerp(from, to, (float)frame / frames));
+            }
+            button.SetPressed(false);
+        }
+
         private static void Scroll(float value)
         {
             Mouse.current.scroll.Set(new Vector2(0, value));
@@ -103,7 +122,7 @@ namespace LunarHost
         {
             Button button = Find<Button>(name, b => b.interactable);
             if (!button) return;
-            button.onClick.Invoke();
+            Guarded(button.onClick.Invoke);
             Engine.Step(Frame);
         }
 
@@ -111,8 +130,15 @@ namespace LunarHost
         {
             Slider slider = Find<Slider>(name, s => s.interactable);
             if (!slider) return;
-            slider.value = value;
+            Guarded(() => slider.value = value);
             Engine.Step(Frame);
+        }
+
+        /// <summary>Like Unity's event system, a handler that throws is logged and the program goes on.</summary>
+        private static void Guarded(Action handler)
+        {
+            try { handler(); }
+            catch (Exception failure) { Debug.LogException(failure); }
         }
 
         private static void Aim(string[] words)

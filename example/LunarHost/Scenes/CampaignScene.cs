@@ -10,7 +10,8 @@ namespace LunarHost
     // Layout (metres, x east, z north; grid at the origin, 2 m cells, flat ground at y = 0):
     // base and launcher at the origin, ship (16, 0, 0) with the rocket and tower east of it, regolith veins at
     // (-10, 0, -6) and (-10, 0, 6), a rock south-west of the sector shading the cells x -24..-12, z -24..-14,
-    // the ice ridge (top y = 3) at z 28..32 with the relay pads on it, the ice veins on the crater floor north of it.
+    // the ice ridge (top y = 3) at z 28..32 with the relay pads on it, the ice veins north of it on the crater floor
+    // (iceFloor 0: the terrain is flat). Costs/power below: phase 1 = 9 blocks, phase 2 = 11 of +12, second circuit 15 of +23.
     public static partial class CampaignScene
     {
         private static readonly (BuildingKind kind, int cost, int power)[] Kinds =

@@ -79,7 +79,7 @@ namespace AlneLin.Prototype
             testShot.interactable = tuned;
             dispatchMode.gameObject.SetActive(!CampaignDifficulty.Hard);
             routeStatus.gameObject.SetActive(!CampaignDifficulty.Hard);
-            testShot.GetComponentInChildren<TMPro.TMP_Text>().text = "Автонастройка";
+            testShot.GetComponentInChildren<TMPro.TMP_Text>(true).text = "Автонастройка";
             demolish.interactable = selected && !phase.Saving && !phase.ChoosingTarget;
             dispatchMode.interactable = !phase.Saving && phase.LaunchState == FinaleState.Locked;
             dispatchModeLabel.text = phase.AutomaticDispatch ? "Автоотправка" : "Ручной пуск";

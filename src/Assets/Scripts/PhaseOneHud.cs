@@ -95,7 +95,7 @@ namespace AlneLin.Prototype
                       "Ледобур → Рикошет → Оксиген → корабль\n" +
                       $"Доставки цепочки 2: образец {sample}, O₂ {oxygen}.\n" +
                       "Для старта заполните обе шкалы квоты.";
-                objectiveAction.GetComponentInChildren<TMP_Text>().text =
+                objectiveAction.GetComponentInChildren<TMP_Text>(true).text =
                     phase.SitesInProgress > 0 ? "Дождитесь завершения стройки"
                     : phase.SecondaryActionLabel;
             }

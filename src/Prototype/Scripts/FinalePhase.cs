@@ -408,7 +408,7 @@ namespace AlneLin.Prototype
             fire.interactable = finale.CanFire;
             launch.gameObject.SetActive(state == FinaleState.Ready || state == FinaleState.Armed);
             launch.interactable = state == FinaleState.Ready || state == FinaleState.Armed;
-            launch.GetComponentInChildren<TMP_Text>().text =
+            launch.GetComponentInChildren<TMP_Text>(true).text =
                 state == FinaleState.Armed ? "Начать предстартовую проверку" : "Запустить ракету";
         }
 
