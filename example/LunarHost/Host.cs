@@ -103,10 +103,10 @@ namespace LunarHost
             Vector2 to = words.Length > 4 ? new Vector2(Number(words, 3), Number(words, 4)) : from;
             int frames = Mathf.Max(1, Mathf.RoundToInt(Number(words, 2) / Frame));
             button.SetPressed(true);
-            for (int frame = 1; frame <= frames && !Application.QuitRequested; frame++)
+            for (int frame = 0; frame <= frames && !Application.QuitRequested; frame++)
             {
-                Engine.Step(Frame);
                 mouse.position.Set(Vector2.Lerp(from, to, (float)frame / frames));
+                Engine.Step(Frame);
             }
             button.SetPressed(false);
         }

@@ -17,30 +17,18 @@ namespace UnityEngine
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class MinAttribute : PropertyAttribute
     {
-        public readonly float min;
-
-        public MinAttribute(float min) { this.min = min; }
+        public MinAttribute(float min) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class TextAreaAttribute : PropertyAttribute
     {
-        public readonly int minLines;
-        public readonly int maxLines;
-
-        public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-        public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
+        public TextAreaAttribute(int minLines, int maxLines) { }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]

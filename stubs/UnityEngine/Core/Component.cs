@@ -17,12 +17,6 @@ namespace UnityEngine
 
         public Transform transform => m_GameObject?.transform;
 
-        public string tag
-        {
-            get => m_GameObject.tag;
-            set => m_GameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         internal override string GetName() => m_GameObject != null ? m_GameObject.name : base.GetName();
@@ -43,9 +37,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(false, results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -80,15 +72,6 @@ namespace UnityEngine
             }
             return Engine.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this) Engine.StopCoroutine(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
     }
 
     public class ScriptableObject : Object

@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator routine;
         internal bool done;
         internal int resumeFrame;
         internal float resumeTime = float.NegativeInfinity;
@@ -23,7 +22,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
             stack.Push(routine);
         }
     }

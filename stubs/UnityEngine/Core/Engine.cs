@@ -18,8 +18,6 @@ namespace UnityEngine
         private static readonly List<(Object target, float time)> s_PendingDestroy = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static IReadOnlyList<GameObject> AllObjects => s_Objects;
-
         public static void Step(float deltaTime = 1f / 30f)
         {
             Time.Advance(deltaTime);
@@ -68,17 +66,6 @@ namespace UnityEngine
         }
 
         internal static void RemoveRoot(GameObject go) => s_Roots.Remove(go);
-
-        internal static int RootIndex(GameObject go)
-        {
-            int index = 0;
-            foreach (GameObject root in s_Roots)
-            {
-                if (ReferenceEquals(root, go)) return index;
-                if (root.m_SceneHandle == go.m_SceneHandle) index++;
-            }
-            return -1;
-        }
 
         internal static void SetRootScene(GameObject root, int handle) => root.m_SceneHandle = handle;
 
@@ -324,16 +311,6 @@ namespace UnityEngine
             Run(co);
             if (co.done) s_Coroutines.Remove(co);
             return co;
-        }
-
-        internal static void StopCoroutine(Coroutine co) => co.done = true;
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_Coroutines)
-            {
-                if (co.owner == owner && co.routine == routine) co.done = true;
-            }
         }
 
         internal static void StopAllCoroutines(MonoBehaviour owner)

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine, written for this game (AlneLin lunar base): GameObject (components, activation, layer, scene).
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -12,8 +11,6 @@ namespace UnityEngine
         private bool m_Active = true;
         private int m_Layer;
         private string m_Tag = "Untagged";
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, Array.Empty<Type>()) { }
 
@@ -73,8 +70,6 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => m_Tag == tag;
 
-        public Scene scene => new Scene(transform.root.m_GameObject.m_SceneHandle);
-
         public void SetActive(bool value)
         {
             if (m_Destroyed || m_Active == value) return;
@@ -128,8 +123,6 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
         internal Component GetComponentInChildren(Type type, bool includeInactive)
@@ -139,16 +132,12 @@ namespace UnityEngine
             return list.Count > 0 ? list[0] : null;
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
             GetComponentsInChildren(includeInactive, list);
             return list.ToArray();
         }
-
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
@@ -157,8 +146,6 @@ namespace UnityEngine
             Collect(typeof(T), includeInactive, list, false);
             foreach (Component c in list) results.Add((T)(object)c);
         }
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive)
         {
@@ -193,15 +180,6 @@ namespace UnityEngine
                 if (Walk(child.m_GameObject, type, includeInactive, list, first) && first) return true;
             }
             return false;
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.AllObjects)
-            {
-                if (!go.m_Destroyed && go.activeInHierarchy && go.name == name) return go;
-            }
-            return null;
         }
     }
 }

@@ -14,25 +14,22 @@ namespace UnityEngine.InputSystem
     {
         private bool m_Down;
         private bool m_Now;
-        private bool m_Pressed, m_Released, m_WasPressed, m_WasReleased;
+        private bool m_Pressed, m_WasPressed;
         public bool isPressed => m_Now;
         public bool wasPressedThisFrame => m_WasPressed;
-        public bool wasReleasedThisFrame => m_WasReleased;
         /// <summary>A press and release between two frames still count as a press in the next frame.</summary>
         public void SetPressed(bool down)
         {
             m_Pressed |= down && !m_Down;
-            m_Released |= !down && m_Down;
             m_Down = down;
         }
         internal void Latch()
         {
             m_WasPressed = m_Pressed;
-            m_WasReleased = m_Released;
-            m_Pressed = m_Released = false;
+            m_Pressed = false;
             m_Now = m_Down;
         }
-        internal void Clear() => m_Down = m_Now = m_Pressed = m_Released = m_WasPressed = m_WasReleased = false;
+        internal void Clear() => m_Down = m_Now = m_Pressed = m_WasPressed = false;
     }
 
     public sealed class KeyControl : ButtonControl

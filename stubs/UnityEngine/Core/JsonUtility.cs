@@ -14,8 +14,6 @@ namespace UnityEngine
         private const int MaxDepth = 10;
         private static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";

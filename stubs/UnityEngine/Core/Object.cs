@@ -41,11 +41,6 @@ namespace UnityEngine
 
         public static implicit operator bool(Object exists) => !IsNull(exists);
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, default, default, false);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)Cloner.Clone(original, parent, default, default, false);

@@ -22,7 +22,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         private readonly int m_Handle;
 
@@ -32,13 +32,6 @@ namespace UnityEngine.SceneManagement
         public string name => SceneManager.NameOf(m_Handle);
 
         public GameObject[] GetRootGameObjects() => Engine.RootsOf(m_Handle).ToArray();
-
-        public bool Equals(Scene other) => m_Handle == other.m_Handle;
-        public override bool Equals(object other) => other is Scene s && Equals(s);
-        public override int GetHashCode() => m_Handle;
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
-        public override string ToString() => name;
     }
 
     public static class SceneManager

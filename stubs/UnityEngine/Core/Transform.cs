@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine, written for this game (AlneLin lunar base): Transform (hierarchy, local and world pose), RectTransform and Space.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,7 +10,7 @@ namespace UnityEngine
         Self = 1
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 m_LocalPosition = Vector3.zero;
         internal Quaternion m_LocalRotation = Quaternion.identity;
@@ -35,14 +34,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => m_Children.Count;
-
-        public Transform GetChild(int index) => m_Children[index];
-
-        public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
-
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Engine.RootIndex(m_GameObject);
-
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
@@ -55,22 +46,6 @@ namespace UnityEngine
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in t.m_Children)
-                {
-                    if (child.name == part) { next = child; break; }
-                }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
-        }
-
         public bool IsChildOf(Transform parent)
         {
             if (parent == null) return false;
@@ -80,8 +55,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -151,28 +124,10 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 forward
         {
             get => rotation * Vector3.forward;
             set => rotation = Quaternion.LookRotation(value);
-        }
-
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-        }
-
-        public Vector3 up
-        {
-            get => rotation * Vector3.up;
-            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
         }
 
         public Matrix4x4 localToWorldMatrix
@@ -183,8 +138,6 @@ namespace UnityEngine
                 return m_Parent != null ? m_Parent.localToWorldMatrix * local : local;
             }
         }
-
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
@@ -204,15 +157,7 @@ namespace UnityEngine
             return InverseScale(Quaternion.Inverse(m_LocalRotation) * (p - localPosition));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
-            return m_Parent != null ? m_Parent.TransformVector(v) : v;
-        }
 
         public Vector3 InverseTransformVector(Vector3 vector)
         {

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
         [SerializeField] private Vector3 m_Center;
         [SerializeField] private Vector3 m_Extents;
@@ -16,8 +16,6 @@ namespace UnityEngine
         }
 
         public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
         public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
         public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
 
@@ -28,12 +26,6 @@ namespace UnityEngine
         }
 
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.m_Center - bounds.m_Extents);
-            Encapsulate(bounds.m_Center + bounds.m_Extents);
-        }
 
         public bool Contains(Vector3 point)
         {
@@ -78,13 +70,5 @@ namespace UnityEngine
             enter = tMin;
             return true;
         }
-
-        public static bool operator ==(Bounds a, Bounds b) => a.m_Center == b.m_Center && a.m_Extents == b.m_Extents;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
-
-        public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
-        public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
-        public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         public float m00, m10, m20, m30;
         public float m01, m11, m21, m31;
@@ -19,7 +19,6 @@ namespace UnityEngine
             m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
         }
 
-        public static Matrix4x4 identity => new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1));
         public static Matrix4x4 zero => new Matrix4x4();
 
         public float this[int row, int column]
@@ -54,8 +53,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             var r = new Matrix4x4();
@@ -63,21 +60,6 @@ namespace UnityEngine
                 for (int j = 0; j < 4; j++)
                     r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
             return r;
-        }
-
-        public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new Vector4(
-            m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-            m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-            m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-            m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return w != 0f && w != 1f ? new Vector3(x / w, y / w, z / w) : new Vector3(x, y, z);
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
@@ -95,29 +77,6 @@ namespace UnityEngine
             Vector3 c0 = q * new Vector3(s.x, 0f, 0f), c1 = q * new Vector3(0f, s.y, 0f), c2 = q * new Vector3(0f, 0f, s.z);
             return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f),
                 new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
-        }
-
-        public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 f = ((Vector3)GetColumn(2)).normalized, u = ((Vector3)GetColumn(1)).normalized;
-                return Quaternion.LookRotation(f, u);
-            }
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++)
-                        r[i, j] = this[j, i];
-                return r;
-            }
         }
 
         public Matrix4x4 inverse => Inverse(this);
@@ -152,18 +111,5 @@ namespace UnityEngine
                     inv[i, j] = (float)a[i, j + 4];
             return inv;
         }
-
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
-
-        public bool Equals(Matrix4x4 other)
-        {
-            for (int i = 0; i < 16; i++) if (this[i] != other[i]) return false;
-            return true;
-        }
-
-        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
-        public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-        public override string ToString() => $"{GetColumn(0)} {GetColumn(1)} {GetColumn(2)} {GetColumn(3)}";
     }
 }

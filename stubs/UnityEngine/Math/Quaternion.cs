@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public const float kEpsilon = 1E-06f;
         public float x;
@@ -16,10 +16,7 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
         public Quaternion normalized => Normalize(this);
-        public void Normalize() { this = Normalize(this); }
 
         public static Quaternion Normalize(Quaternion q)
         {
@@ -47,9 +44,6 @@ namespace UnityEngine
                 (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
         }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 0.999999f;
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
 
         public static Quaternion Inverse(Quaternion q)
         {
@@ -179,15 +173,11 @@ namespace UnityEngine
             return Normalize(q);
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
             return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
         }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
@@ -212,10 +202,5 @@ namespace UnityEngine
             if (angle == 0f) return to;
             return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
-
-        public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
     }
 }

@@ -5,12 +5,7 @@ namespace UnityEngine
     {
         private static System.Random generator = new System.Random();
 
-        public static float value => (float)generator.NextDouble();
-
         public static float Range(float minInclusive, float maxInclusive)
             => minInclusive + (float)generator.NextDouble() * (maxInclusive - minInclusive);
-
-        public static int Range(int minInclusive, int maxExclusive)
-            => maxExclusive > minInclusive ? generator.Next(minInclusive, maxExclusive) : minInclusive;
     }
 }

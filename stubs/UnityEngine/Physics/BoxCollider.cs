@@ -22,10 +22,9 @@ namespace UnityEngine
             return new Bounds(m.MultiplyPoint3x4(m_Center), extents * 2f);
         }
 
-        internal override bool RaycastCollider(Ray ray, out float distance, out Vector3 normal)
+        internal override bool RaycastCollider(Ray ray, out float distance)
         {
             distance = 0f;
-            normal = Vector3.zero;
             Matrix4x4 toLocal = transform.localToWorldMatrix.inverse;
             Vector3 origin = toLocal.MultiplyPoint3x4(ray.origin);
             Vector3 direction = toLocal.MultiplyVector(ray.direction);
@@ -33,10 +32,6 @@ namespace UnityEngine
             if (!Bounds.IntersectSlab(origin, direction, m_Center - half, m_Center + half, out float enter, out int axis)
                 || enter < 0f || axis < 0)
                 return false;
-            Vector3 local = Vector3.zero;
-            local[axis] = direction[axis] > 0f ? -1f : 1f;
-            Matrix4x4 t = toLocal.transpose;
-            normal = t.MultiplyVector(local).normalized;
             distance = enter;
             return true;
         }

@@ -15,16 +15,10 @@ namespace UnityEngine
         private bool m_Orthographic;
         private float m_OrthographicSize = 5f;
         private float m_NearClipPlane = 0.3f;
-        private float m_FarClipPlane = 1000f;
         private float m_Aspect = -1f;
-        private float m_Depth;
 
-        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;

@@ -19,17 +19,16 @@ namespace UnityEngine
         {
             hitInfo = default;
             if (!InPhysicsScene || maxDistance < 0f) return false;
-            if (!RaycastCollider(ray, out float distance, out Vector3 normal) || distance > maxDistance) return false;
-            hitInfo = new RaycastHit(ray.GetPoint(distance), normal, distance, this);
+            if (!RaycastCollider(ray, out float distance) || distance > maxDistance) return false;
+            hitInfo = new RaycastHit(ray.GetPoint(distance), distance, this);
             return true;
         }
 
         internal virtual Bounds ComputeBounds() => new Bounds(transform.position, Vector3.zero);
 
-        internal virtual bool RaycastCollider(Ray ray, out float distance, out Vector3 normal)
+        internal virtual bool RaycastCollider(Ray ray, out float distance)
         {
             distance = 0f;
-            normal = Vector3.zero;
             return false;
         }
     }
@@ -37,22 +36,18 @@ namespace UnityEngine
     public struct RaycastHit
     {
         private Vector3 m_Point;
-        private Vector3 m_Normal;
         private float m_Distance;
         private Collider m_Collider;
 
-        internal RaycastHit(Vector3 point, Vector3 normal, float distance, Collider collider)
+        internal RaycastHit(Vector3 point, float distance, Collider collider)
         {
             m_Point = point;
-            m_Normal = normal;
             m_Distance = distance;
             m_Collider = collider;
         }
 
         public Vector3 point { get => m_Point; set => m_Point = value; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
         public Collider collider => m_Collider;
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
     }
 }

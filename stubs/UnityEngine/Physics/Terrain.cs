@@ -21,20 +21,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetHeights(int xBase, int yBase, float[,] heights)
-        {
-            for (int y = 0; y < heights.GetLength(0); y++)
-                for (int x = 0; x < heights.GetLength(1); x++)
-                {
-                    int row = yBase + y, column = xBase + x;
-                    if (row < 0 || column < 0 || row >= m_Resolution || column >= m_Resolution) continue;
-                    m_Heights[row, column] = Mathf.Clamp01(heights[y, x]);
-                }
-        }
-
-        public float GetHeight(int x, int y)
-            => m_Heights[Math.Clamp(y, 0, m_Resolution - 1), Math.Clamp(x, 0, m_Resolution - 1)] * m_Size.y;
-
         public float GetInterpolatedHeight(float x, float y)
         {
             float fx = Mathf.Clamp01(x) * (m_Resolution - 1), fy = Mathf.Clamp01(y) * (m_Resolution - 1);
@@ -43,14 +29,6 @@ namespace UnityEngine
             float a = m_Heights[y0, x0] + (m_Heights[y0, x0 + 1] - m_Heights[y0, x0]) * tx;
             float b = m_Heights[y0 + 1, x0] + (m_Heights[y0 + 1, x0 + 1] - m_Heights[y0 + 1, x0]) * tx;
             return (a + (b - a) * ty) * m_Size.y;
-        }
-
-        public Vector3 GetInterpolatedNormal(float x, float y)
-        {
-            float dx = 1f / (m_Resolution - 1), dy = dx;
-            float slopeX = (GetInterpolatedHeight(x + dx, y) - GetInterpolatedHeight(x - dx, y)) / (2f * dx * m_Size.x);
-            float slopeZ = (GetInterpolatedHeight(x, y + dy) - GetInterpolatedHeight(x, y - dy)) / (2f * dy * m_Size.z);
-            return new Vector3(-slopeX, 1f, -slopeZ).normalized;
         }
     }
 
@@ -66,10 +44,9 @@ namespace UnityEngine
             return new Bounds(transform.position + size * 0.5f, size);
         }
 
-        internal override bool RaycastCollider(Ray ray, out float distance, out Vector3 normal)
+        internal override bool RaycastCollider(Ray ray, out float distance)
         {
             distance = 0f;
-            normal = Vector3.zero;
             if (m_TerrainData == null) return false;
             Vector3 origin = transform.position, size = m_TerrainData.size;
             if (size.x <= 0f || size.z <= 0f) return false;
@@ -97,20 +74,13 @@ namespace UnityEngine
                         if (Above(ray.GetPoint(mid)) > 0f) a = mid;
                         else b = mid;
                     }
-                    return Hit(ray, b, out distance, out normal);
+                    distance = b;
+                    return true;
                 }
                 previous = current;
                 previousT = t;
             }
             return false;
-        }
-
-        private bool Hit(Ray ray, float t, out float distance, out Vector3 normal)
-        {
-            Vector3 p = ray.GetPoint(t) - transform.position, size = m_TerrainData.size;
-            distance = t;
-            normal = m_TerrainData.GetInterpolatedNormal(p.x / size.x, p.z / size.z);
-            return true;
         }
 
         private float Above(Vector3 point)

@@ -4,24 +4,19 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         [SerializeField] private int m_Samples;
-        [SerializeField] private int m_Channels;
         [SerializeField] private int m_Frequency;
 
         private AudioClip() { }
 
         public float length => m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f;
-        public int samples => m_Samples;
-        public int channels => m_Channels;
-        public int frequency => m_Frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
+            => new AudioClip { name = name, m_Samples = lengthSamples, m_Frequency = frequency };
     }
 
     public sealed class AudioListener : Behaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1f;
     }
 
     public sealed class AudioSource : Behaviour
@@ -31,7 +26,6 @@ namespace UnityEngine
         [SerializeField] private float m_Pitch = 1f;
         [SerializeField] private bool m_Loop;
         [SerializeField] private bool m_PlayOnAwake = true;
-        [SerializeField] private bool m_Mute;
         [SerializeField] private float m_SpatialBlend;
         [SerializeField] private float m_DopplerLevel = 1f;
         [SerializeField] private float m_MinDistance = 1f;
@@ -48,13 +42,10 @@ namespace UnityEngine
         public float pitch { get => m_Pitch; set => m_Pitch = Mathf.Clamp(value, -3f, 3f); }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
         public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = Mathf.Clamp01(value); }
         public float dopplerLevel { get => m_DopplerLevel; set => m_DopplerLevel = Mathf.Clamp(value, 0f, 5f); }
         public float minDistance { get => m_MinDistance; set => m_MinDistance = Mathf.Max(0f, value); }
         public float maxDistance { get => m_MaxDistance; set => m_MaxDistance = Mathf.Max(0f, value); }
-
-        public float time => isPlaying ? (m_Loop && m_Clip.length > 0f ? (Time.unscaledTime - m_StartedAt) % m_Clip.length : Time.unscaledTime - m_StartedAt) : 0f;
 
         public bool isPlaying
             => m_Playing && m_Clip != null && (m_Loop || Time.unscaledTime - m_StartedAt < m_Clip.length);
@@ -66,8 +57,6 @@ namespace UnityEngine
         }
 
         public void Stop() => m_Playing = false;
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {

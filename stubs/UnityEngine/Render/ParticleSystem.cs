@@ -4,12 +4,10 @@ using System;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 7, Circle = 10, Edge = 12, Rectangle = 18 }
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
+    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1 }
+    public enum ParticleSystemShapeType { Sphere = 0, Cone = 4 }
+    public enum ParticleSystemRenderMode { Billboard = 0, Mesh = 4 }
 
     [Serializable]
     public struct GradientColorKey
@@ -52,31 +50,11 @@ namespace UnityEngine
             this.alphaKeys = alphaKeys;
         }
 
-        public Color Evaluate(float time)
-        {
-            var c = Sample(m_ColorKeys, time, k => k.time, k => k.color, Color.white);
-            c.a = Sample(m_AlphaKeys, time, k => k.time, k => new Color(k.alpha, 0f, 0f, 0f), new Color(1f, 0f, 0f, 0f)).r;
-            return c;
-        }
-
         private static T[] Sorted<T>(T[] keys, Func<T, float> time)
         {
             var copy = keys != null ? (T[])keys.Clone() : new T[0];
             Array.Sort(copy, (a, b) => time(a).CompareTo(time(b)));
             return copy;
-        }
-
-        private static Color Sample<T>(T[] keys, float t, Func<T, float> time, Func<T, Color> value, Color fallback)
-        {
-            if (keys.Length == 0) return fallback;
-            if (t <= time(keys[0])) return value(keys[0]);
-            for (var i = 1; i < keys.Length; i++)
-            {
-                if (t > time(keys[i])) continue;
-                var span = time(keys[i]) - time(keys[i - 1]);
-                return Color.Lerp(value(keys[i - 1]), value(keys[i]), span > 0f ? (t - time(keys[i - 1])) / span : 1f);
-            }
-            return value(keys[keys.Length - 1]);
         }
     }
 
@@ -95,30 +73,13 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            [SerializeField] private ParticleSystemCurveMode m_Mode;
-            [SerializeField] private float m_ConstantMin;
-            [SerializeField] private float m_ConstantMax;
-
             public MinMaxCurve(float constant)
             {
-                m_Mode = ParticleSystemCurveMode.Constant;
-                m_ConstantMin = m_ConstantMax = constant;
             }
 
             public MinMaxCurve(float min, float max)
             {
-                m_Mode = ParticleSystemCurveMode.TwoConstants;
-                m_ConstantMin = min;
-                m_ConstantMax = max;
             }
-
-            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
-            public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
-            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
-
-            public float Evaluate(float time, float lerpFactor)
-                => m_Mode == ParticleSystemCurveMode.TwoConstants ? Mathf.Lerp(m_ConstantMin, m_ConstantMax, lerpFactor) : m_ConstantMax;
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -126,30 +87,13 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
-            [SerializeField] private ParticleSystemGradientMode m_Mode;
-            [SerializeField] private Color m_Color;
-            [SerializeField] private Gradient m_Gradient;
-
             public MinMaxGradient(Color color)
             {
-                m_Mode = ParticleSystemGradientMode.Color;
-                m_Color = color;
-                m_Gradient = null;
             }
 
             public MinMaxGradient(Gradient gradient)
             {
-                m_Mode = ParticleSystemGradientMode.Gradient;
-                m_Color = Color.white;
-                m_Gradient = gradient;
             }
-
-            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
-            public Color color { get => m_Color; set => m_Color = value; }
-            public Gradient gradient { get => m_Gradient; set => m_Gradient = value; }
-
-            public Color Evaluate(float time)
-                => m_Mode == ParticleSystemGradientMode.Gradient && m_Gradient != null ? m_Gradient.Evaluate(time) : m_Color;
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
@@ -158,8 +102,6 @@ namespace UnityEngine
         [Serializable]
         internal sealed class MainData
         {
-            public float duration = 5f;
-            public bool loop = true;
             public bool playOnAwake = true;
             public ParticleSystemSimulationSpace simulationSpace = ParticleSystemSimulationSpace.Local;
             public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
@@ -176,7 +118,6 @@ namespace UnityEngine
         [Serializable]
         internal sealed class ShapeData
         {
-            public bool enabled = true;
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public Vector3 rotation;
             public float angle = 25f;
@@ -202,8 +143,6 @@ namespace UnityEngine
             private readonly MainData d;
             internal MainModule(MainData data) => d = data;
 
-            public float duration { get => d.duration; set => d.duration = value; }
-            public bool loop { get => d.loop; set => d.loop = value; }
             public bool playOnAwake { get => d.playOnAwake; set => d.playOnAwake = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => d.simulationSpace; set => d.simulationSpace = value; }
             public ParticleSystemScalingMode scalingMode { get => d.scalingMode; set => d.scalingMode = value; }
@@ -224,7 +163,6 @@ namespace UnityEngine
             private readonly ShapeData d;
             internal ShapeModule(ShapeData data) => d = data;
 
-            public bool enabled { get => d.enabled; set => d.enabled = value; }
             public ParticleSystemShapeType shapeType { get => d.shapeType; set => d.shapeType = value; }
             public Vector3 rotation { get => d.rotation; set => d.rotation = value; }
             public float angle { get => d.angle; set => d.angle = value; }
@@ -254,7 +192,6 @@ namespace UnityEngine
         [SerializeField] private EmissionData m_Emission = new EmissionData();
         [SerializeField] private ColorData m_ColorOverLifetime = new ColorData();
         [NonSerialized] private bool m_Playing;
-        [NonSerialized] private bool m_Emitting;
 
         public MainModule main => new MainModule(m_Main);
         public ShapeModule shape => new ShapeModule(m_Shape);
@@ -262,22 +199,18 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(m_ColorOverLifetime);
 
         public bool isPlaying => m_Playing;
-        public bool isEmitting => m_Playing && m_Emitting && m_Emission.enabled;
-        public bool isStopped => !m_Playing;
 
         public void Play(bool withChildren = true)
         {
             foreach (var system in Affected(withChildren))
-                system.m_Playing = system.m_Emitting = true;
+                system.m_Playing = true;
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             foreach (var system in Affected(withChildren))
-                system.m_Playing = system.m_Emitting = false;
+                system.m_Playing = false;
         }
-
-        public void Clear(bool withChildren = true) { }
 
         private ParticleSystem[] Affected(bool withChildren)
             => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

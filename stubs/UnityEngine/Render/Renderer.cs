@@ -4,12 +4,12 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
 {
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment, Static }
+    public enum LineTextureMode { Stretch, Tile }
 
     public class Renderer : Component
     {
@@ -20,10 +20,8 @@ namespace UnityEngine
         [SerializeField] private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
         [SerializeField] private bool m_ReceiveShadows = true;
         [System.NonSerialized] private Dictionary<int, MaterialPropertyBlock> m_Blocks;
-        [System.NonSerialized] private bool[] m_Instanced;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get => m_CastShadows; set => m_CastShadows = value; }
         public bool receiveShadows { get => m_ReceiveShadows; set => m_ReceiveShadows = value; }
 
@@ -34,7 +32,6 @@ namespace UnityEngine
             {
                 if (m_Materials.Length == 0) m_Materials = new Material[1];
                 m_Materials[0] = value;
-                m_Instanced = null;
             }
         }
 
@@ -44,37 +41,7 @@ namespace UnityEngine
             set
             {
                 m_Materials = value != null ? (Material[])value.Clone() : new Material[0];
-                m_Instanced = null;
             }
-        }
-
-        // Like Unity, reading material(s) gives this renderer its own copies of the shared materials.
-        public Material material
-        {
-            get => m_Materials.Length > 0 ? Instance(0) : null;
-            set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (var i = 0; i < m_Materials.Length; i++) Instance(i);
-                return (Material[])m_Materials.Clone();
-            }
-            set => sharedMaterials = value;
-        }
-
-        private Material Instance(int slot)
-        {
-            if (m_Instanced == null || m_Instanced.Length != m_Materials.Length) m_Instanced = new bool[m_Materials.Length];
-            if (!m_Instanced[slot] && m_Materials[slot] != null)
-            {
-                var source = m_Materials[slot];
-                m_Materials[slot] = new Material(source) { name = source.name + " (Instance)" };
-            }
-            m_Instanced[slot] = true;
-            return m_Materials[slot];
         }
 
         public virtual Bounds bounds
@@ -95,10 +62,6 @@ namespace UnityEngine
                 return result;
             }
         }
-
-        public bool HasPropertyBlock() => m_Blocks != null && m_Blocks.Count > 0;
-
-        public void GetPropertyBlock(MaterialPropertyBlock properties) => GetPropertyBlock(properties, WholeRenderer);
 
         public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
@@ -130,20 +93,12 @@ namespace UnityEngine
         [SerializeField] private Mesh m_Mesh;
 
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-
-        public Mesh mesh
-        {
-            get => m_Mesh != null ? m_Mesh : (m_Mesh = new Mesh());
-            set => m_Mesh = value;
-        }
     }
 
     public sealed class LineRenderer : Renderer
     {
         [SerializeField] private Vector3[] m_Positions = new Vector3[0];
         [SerializeField] private float m_WidthMultiplier = 1f;
-        [SerializeField] private float m_StartWidth = 1f;
-        [SerializeField] private float m_EndWidth = 1f;
         [SerializeField] private LineTextureMode m_TextureMode = LineTextureMode.Stretch;
         [SerializeField] private bool m_UseWorldSpace = true;
         [SerializeField] private bool m_Loop;
@@ -160,8 +115,6 @@ namespace UnityEngine
         }
 
         public float widthMultiplier { get => m_WidthMultiplier; set => m_WidthMultiplier = value; }
-        public float startWidth { get => m_StartWidth; set => m_StartWidth = value; }
-        public float endWidth { get => m_EndWidth; set => m_EndWidth = value; }
         public LineTextureMode textureMode { get => m_TextureMode; set => m_TextureMode = value; }
         public bool useWorldSpace { get => m_UseWorldSpace; set => m_UseWorldSpace = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
@@ -176,19 +129,10 @@ namespace UnityEngine
             m_Positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index) => index >= 0 && index < m_Positions.Length ? m_Positions[index] : Vector3.zero;
-
         public void SetPositions(Vector3[] positions)
         {
             var count = Mathf.Min(positions.Length, m_Positions.Length);
             System.Array.Copy(positions, m_Positions, count);
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            var count = Mathf.Min(positions.Length, m_Positions.Length);
-            System.Array.Copy(m_Positions, positions, count);
-            return count;
         }
 
         public override Bounds bounds

@@ -8,41 +8,27 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void OnEnable() { }
         protected virtual void OnDisable() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
-
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) => currentEventSystem = eventSystem;
         public EventSystem currentEventSystem { get; }
-        public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
     }
 
     public struct RaycastResult
     {
-        public GameObject gameObject;
-        public float distance;
-        public Vector2 screenPosition;
-        public bool isValid => gameObject != null;
     }
 
     public class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
-
-        [SerializeField] private GameObject m_FirstSelected;
-        [System.NonSerialized] private GameObject m_CurrentSelected;
 
         public static EventSystem current
         {
@@ -52,9 +38,6 @@ namespace UnityEngine.EventSystems
                 return s_Systems.Count > 0 ? s_Systems[0] : null;
             }
         }
-
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
 
         protected override void OnEnable()
         {
@@ -68,7 +51,7 @@ namespace UnityEngine.EventSystems
             base.OnDisable();
         }
 
-        public void SetSelectedGameObject(GameObject selected) => m_CurrentSelected = selected;
+        public void SetSelectedGameObject(GameObject selected) { }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
 

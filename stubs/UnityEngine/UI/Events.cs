@@ -19,24 +19,13 @@ namespace UnityEngine.Events
             if (call != null) Calls.Add(call);
         }
 
-        protected void Remove(Delegate call)
-        {
-            var index = Calls.LastIndexOf(call);
-            if (index >= 0) Calls.RemoveAt(index);
-        }
-
         protected Delegate[] Snapshot() => Calls.ToArray();
-
-        public void RemoveAllListeners() => Calls.Clear();
-
-        public int listenerCount => Calls.Count;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -48,7 +37,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {

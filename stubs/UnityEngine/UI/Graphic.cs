@@ -17,17 +17,6 @@ namespace UnityEngine.UI
         public readonly List<int> indices = new List<int>();
 
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
-
-        public List<Vector3> positions
-        {
-            get
-            {
-                var list = new List<Vector3>(vertices.Count);
-                foreach (var v in vertices) list.Add(v.position);
-                return list;
-            }
-        }
 
         public void Clear()
         {
@@ -38,8 +27,6 @@ namespace UnityEngine.UI
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
             => vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
 
-        public void AddVert(UIVertex v) => vertices.Add(v);
-
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
             indices.Add(idx0);
@@ -47,7 +34,6 @@ namespace UnityEngine.UI
             indices.Add(idx2);
         }
 
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = vertices[i];
         public void SetUIVertex(UIVertex vertex, int i) => vertices[i] = vertex;
     }
 
@@ -77,7 +63,6 @@ namespace UnityEngine.UI
         public virtual Material material { get => m_Material; set => m_Material = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
 
         public Canvas canvas
         {
@@ -97,14 +82,10 @@ namespace UnityEngine.UI
 
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : new Rect(0f, 0f, 0f, 0f);
 
-        public virtual void SetAllDirty() => SetVerticesDirty();
-
         public virtual void SetVerticesDirty()
         {
             if (isActiveAndEnabled) Rebuild();
         }
-
-        public virtual void SetMaterialDirty() { }
 
         protected override void OnEnable()
         {
@@ -135,8 +116,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 }

@@ -3,21 +3,17 @@ namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Filled = 3 }
 
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type = Type.Simple;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_PreserveAspect;
 
         public Sprite sprite
         {
             get => m_Sprite;
             set { if (m_Sprite == value) return; m_Sprite = value; SetVerticesDirty(); }
         }
-
-        public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
 
         public float fillAmount
         {

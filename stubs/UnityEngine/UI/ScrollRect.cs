@@ -7,17 +7,9 @@ namespace UnityEngine.UI
     {
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private bool m_Horizontal;
-        [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private float m_ScrollSensitivity = 1f;
-        [System.NonSerialized] private Vector2 m_Velocity;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
-        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
 
         private RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -45,6 +37,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void StopMovement() => m_Velocity = Vector2.zero;
+        public void StopMovement() { }
     }
 }

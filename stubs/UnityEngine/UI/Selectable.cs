@@ -8,26 +8,11 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group == null || !group.enabled) continue;
-                if (!group.interactable) return false;
-                if (group.ignoreParentGroups) break;
-            }
-            return true;
-        }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -39,15 +24,6 @@ namespace UnityEngine.UI
             get => m_OnClick ??= new ButtonClickedEvent();
             set => m_OnClick = value;
         }
-
-        private void Press()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            onClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
     public class Slider : Selectable
@@ -79,22 +55,10 @@ namespace UnityEngine.UI
             set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); }
         }
 
-        public bool wholeNumbers
-        {
-            get => m_WholeNumbers;
-            set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
         public virtual float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
             set => Set(value, true);
-        }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
         }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);

@@ -8,12 +8,7 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
-        Left = 513, Center = 514, Right = 516, Justified = 520,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
-        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
-        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196
+        TopLeft = 257, Center = 514
     }
 
     public class TMP_FontAsset : ScriptableObject { }
@@ -52,15 +47,9 @@ namespace TMPro
         public float fontSizeMax { get => m_fontSizeMax; set => m_fontSizeMax = value; }
         public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
         public bool richText { get => m_isRichText; set => m_isRichText = value; }
-        public bool enableWordWrapping { get => m_enableWordWrapping; set => m_enableWordWrapping = value; }
         public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
 
         public float preferredWidth => GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity).x;
-        public float preferredHeight => GetPreferredValues(m_text, RectWidth(), float.PositiveInfinity).y;
-
-        public Vector2 GetPreferredValues() => GetPreferredValues(m_text, RectWidth(), float.PositiveInfinity);
-        public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_text, width, height);
-        public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, RectWidth(), float.PositiveInfinity);
 
         public Vector2 GetPreferredValues(string text, float width, float height)
         {
@@ -71,8 +60,6 @@ namespace TMPro
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
 
         protected override void OnPopulateMesh(VertexHelper vh) => vh.Clear();
-
-        private float RectWidth() => rectTransform != null ? rectTransform.rect.width : float.PositiveInfinity;
 
         // Width: widest line x .55 x size; height: lines x 1.25 x size; greedy word wrapping at wrapWidth.
         private static Vector2 Measure(string text, float size, float wrapWidth, bool richText)
