@@ -30,6 +30,7 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_Colors[nameID] = value;
+        public Color GetColor(int nameID) => m_Colors.TryGetValue(nameID, out Color value) ? value : default;
 
         internal void CopyFrom(MaterialPropertyBlock source)
         {
