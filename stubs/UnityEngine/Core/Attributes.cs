@@ -22,13 +22,21 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class MinAttribute : PropertyAttribute
     {
-        public MinAttribute(float min) { }
+        public readonly float min;
+
+        public MinAttribute(float min) => this.min = min;
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class TextAreaAttribute : PropertyAttribute
     {
-        public TextAreaAttribute(int minLines, int maxLines) { }
+        public readonly int minLines, maxLines;
+
+        public TextAreaAttribute(int minLines, int maxLines)
+        {
+            this.minLines = minLines;
+            this.maxLines = maxLines;
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]

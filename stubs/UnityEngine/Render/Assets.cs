@@ -45,7 +45,9 @@ namespace UnityEngine
     {
         [SerializeField] private Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
 
-        public Material(Shader shader) { }
+        public Material(Shader shader) => this.shader = shader;
+
+        public Shader shader { get; set; }
 
         private Dictionary<int, Color> Colors => m_Colors ??= new Dictionary<int, Color>();
 
@@ -106,6 +108,7 @@ namespace UnityEngine
         // Settable in the stand-in so the host can give a blank clip its duration.
         public float length { get => m_Length; set => m_Length = Mathf.Max(0f, value); }
 
+        // Nothing is animated in the stand-in: sampling a clip leaves the object as it is.
         public void SampleAnimation(GameObject go, float time) { }
     }
 }

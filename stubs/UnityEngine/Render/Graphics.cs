@@ -27,6 +27,7 @@ namespace UnityEngine
 
     public static class Graphics
     {
+        // Nothing is drawn in the stand-in.
         public static void RenderMesh(in RenderParams rparams, Mesh mesh, int submeshIndex, Matrix4x4 objectToWorld, Matrix4x4? prevObjectToWorld = null) { }
     }
 }

@@ -73,12 +73,14 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            public MinMaxCurve(float constant)
-            {
-            }
+            public float constantMin, constantMax;
+
+            public MinMaxCurve(float constant) => constantMin = constantMax = constant;
 
             public MinMaxCurve(float min, float max)
             {
+                constantMin = min;
+                constantMax = max;
             }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
@@ -87,12 +89,19 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
+            public Color color;
+            public Gradient gradient;
+
             public MinMaxGradient(Color color)
             {
+                this.color = color;
+                gradient = null;
             }
 
             public MinMaxGradient(Gradient gradient)
             {
+                color = Color.white;
+                this.gradient = gradient;
             }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);

@@ -19,6 +19,7 @@ namespace UnityEngine
             }
         }
 
+        // Layout is computed on demand (RectTransform.rect), so there is nothing to update.
         public static void ForceUpdateCanvases() { }
     }
 

@@ -51,7 +51,9 @@ namespace UnityEngine.EventSystems
             base.OnDisable();
         }
 
-        public void SetSelectedGameObject(GameObject selected) { }
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
 

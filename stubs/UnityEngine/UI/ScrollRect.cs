@@ -37,6 +37,7 @@ namespace UnityEngine.UI
             }
         }
 
+        // The stand-in simulates no scroll inertia, so there is no movement to stop.
         public void StopMovement() { }
     }
 }

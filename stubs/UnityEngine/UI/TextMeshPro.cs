@@ -57,6 +57,7 @@ namespace TMPro
             return Measure(text, size, m_enableWordWrapping ? width : float.PositiveInfinity, m_isRichText);
         }
 
+        // Text is measured on demand (GetPreferredValues) and never meshed, so there is nothing to update.
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
 
         protected override void OnPopulateMesh(VertexHelper vh) => vh.Clear();
