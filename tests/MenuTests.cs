@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using AlneLin.Prototype;
 using UnityEngine;
 using Xunit;
@@ -132,6 +133,20 @@ namespace LunarHost.Tests
             Assert.Equal("Радио · Радио выключено", Text("station"));
             Run("click power");
             Assert.NotEqual("Радио · Радио выключено", Text("station"));
+        }
+    
+        [Fact]
+        public void CommsLinesDuckTheMusic()
+        {
+            Start("LunarPhaseOne");
+            Run(CampaignPlay.Landing);
+            string station = Text("station").Substring("Радио · ".Length);
+            AudioSource music = Object.FindObjectsOfType<AudioSource>().Single(source => source.isPlaying && source.clip.name == station);
+            Assert.StartsWith("rad01", Text("line"));
+            Run("wait 1");
+            Assert.InRange(music.volume, .01f, .32f * .22f + .001f);
+            Run("wait 6");
+            Assert.Equal(.32f, music.volume, 3);
         }
     }
 }
