@@ -41,7 +41,7 @@ namespace LunarHost
             return node;
         }
 
-        public static FieldInfo Field(Type type, string field)
+        private static FieldInfo Field(Type type, string field)
         {
             for (Type t = type; t != null; t = t.BaseType)
             {
@@ -59,7 +59,7 @@ namespace LunarHost
 
         public static T Wired<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
 
-        public static object Convert(object value, Type type)
+        private static object Convert(object value, Type type)
         {
             if (value == null || type.IsInstanceOfType(value)) return value;
             if (type == typeof(GameObject) && value is Component component) return component.gameObject;
@@ -171,7 +171,7 @@ namespace LunarHost
             return asset;
         }
 
-        public static readonly string[] Stations = { "Лунная волна", "Кратер FM", "Тихая орбита" };
+        private static readonly string[] Stations = { "Лунная волна", "Кратер FM", "Тихая орбита" };
 
         public static MissionAudio Audio()
         {
