@@ -172,6 +172,10 @@ namespace LunarHost.Tests
             Assert.True(phase.Oxygen >= 1, $"oxygen {phase.Oxygen}");
             Assert.Contains("Образцы  1/6", Text("objective"));
             Assert.Contains($"Кислород  {phase.Oxygen}/6", Screen());
+            Run("aim -10 2 -6", "left", "aim -18 2 -20", "left");
+            Assert.Equal(("Солнечная панель", null), (Text("selection"), Text("routeStatus")));
+            Run("aim -10 2 -6", "left");
+            Assert.Equal("Дуга точная · автоотправка", Text("routeStatus"));
             PhaseOneBuilding drill = phase.Buildings[0];
             Run("aim -4 2 -14", "left", "click standby");
             Assert.Equal(6, phase.PowerDemand);

@@ -139,6 +139,8 @@ namespace LunarHost.Tests
             Assert.StartsWith("rad03", Text("line"));
             Run("wait 8");
             Assert.StartsWith("rad02", Text("line"));
+            Run("wait 12");
+            Assert.Equal((null, null), (Text("line"), Text("speaker")));
 
             Continue(new CampaignSave { stage = 3, finale = FinaleState.Ready, buildings = None });
             Run("wait 0.2", "click launch", "wait 2");
@@ -342,8 +344,8 @@ namespace LunarHost.Tests
             Run("wait 0.2");
             Assert.StartsWith("cs06", Text("subtitle"));
             Run("key escape", "wait 1", "click drill", "aim -10 0 -6", "left", "wait 8", "aim -10 2 -6", "left");
-            Assert.Equal(("", "ХАРД  ·  ФАЗА 01 / 03", "Буровая «Крот»", 0), (Text("line"), Text("stageLabel"), Text("selection"), Active("Map Label")));
-            Assert.Equal(new string[4], new[] { Text("instruction"), Text("routeStatus"), Text("testShotLabel"), Text("dispatchModeLabel") });
+            Assert.Equal(("ХАРД  ·  ФАЗА 01 / 03", "Буровая «Крот»", 0), (Text("stageLabel"), Text("selection"), Active("Map Label")));
+            Assert.Equal(new string[5], new[] { Text("line"), Text("instruction"), Text("routeStatus"), Text("testShotLabel"), Text("dispatchModeLabel") });
 
             Continue(new CampaignSave { hardMode = true, stage = 3, blocks = 2, finale = FinaleState.Jammed, buildings = None });
             Run("wait 0.2", "aim latch", "left");

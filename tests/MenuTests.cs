@@ -83,7 +83,8 @@ namespace LunarHost.Tests
             Assert.Equal(1f, scroll.verticalNormalizedPosition, 3);
             Run("wait 2");
             float rolling = scroll.verticalNormalizedPosition;
-            Assert.True(rolling < 1f);
+            float extent = Host.Find<TMPro.TMP_Text>("text", null).rectTransform.rect.height - scroll.viewport.rect.height;
+            Assert.Equal(1f - 26f * 1.5f / extent, rolling, 2);
             Run("scroll -1", "wait 1");
             Assert.Equal(rolling, scroll.verticalNormalizedPosition, 2);
             Run("click sources");

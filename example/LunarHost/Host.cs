@@ -187,7 +187,7 @@ namespace LunarHost
             output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
             foreach (Transform node in ActiveObjects())
             {
-                if (node.TryGetComponent(out TMP_Text text) && text.isActiveAndEnabled)
+                if (node.TryGetComponent(out TMP_Text text) && text.isActiveAndEnabled && !(text.GetComponentInParent<CanvasGroup>() is { alpha: 0f }))
                     output.WriteLine($"{node.name}: {text.text}");
                 if (node.TryGetComponent(out Button button) && button.isActiveAndEnabled)
                     output.WriteLine($"[{node.name}]" + (button.interactable ? "" : " (disabled)"));

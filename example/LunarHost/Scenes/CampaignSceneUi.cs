@@ -75,7 +75,7 @@ namespace LunarHost
                 "menu", At(Button("menu", pausePanel, "Сохранить и выйти"), 0, -60, 260, 44), "saveStatus", At(Text("saveStatus", pausePanel, "Пауза"), 0, 130, 600, 40),
                 "instruction", At(Text("instruction", tutorial, ""), 0, 15, 600, 50), "dismiss", At(Button("dismiss", tutorial, "Пропустить"), 240, -30, 140, 28),
                 "demolish", At(Button("demolish", inspector, "Разобрать"), 0, 30, 260, 30),
-                "bufferStatus", At(Text("bufferStatus", inspector, ""), 0, 0, 260, 24), "routeStatus", At(Text("routeStatus", inspector, ""), 0, -20, 260, 24),
+                "bufferStatus", At(Text("bufferStatus", inspector, ""), 0, 0, 260, 24), "routeStatus", At(Text("routeStatus", aiming, ""), 0, -80, 260, 24),
                 "turnLeft", At(Button("turnLeft", aiming, "◀ J"), -90, 80, 80, 30), "turnRight", At(Button("turnRight", aiming, "L ▶"), 90, 80, 80, 30),
                 "aimStatus", At(Text("aimStatus", aiming, ""), 0, 45, 260, 24), "shotPower", At(Slider("shotPower", aiming, 1, 20, 8), 0, 15, 260, 20),
                 "powerValue", At(Text("powerValue", aiming, ""), 0, -10, 260, 24), "testShot", At(Button("testShot", tools.transform, "Автонастройка"), -560, 210, 150, 32),
