@@ -1,6 +1,7 @@
 // Host for the AlneLin lunar base game: helpers that build scene objects in code and wire them as a Unity scene would.
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 using AlneLin.Prototype;
 using TMPro;
@@ -197,5 +198,35 @@ namespace LunarHost
             overlay.gameObject.SetActive(false);
             return portal;
         }
+
+        /// <summary>The credits roll: placeholder team and source lists, the text itself as the scroll content, and its buttons.</summary>
+        public static CreditsRollView CreditsRoll(string name, Transform canvas, string menuButton)
+        {
+            var view = Panel(name, canvas).gameObject.AddComponent<CreditsRollView>();
+            Wire(view, "teamCredits", TextFile(Placeholder("<b>Лунная база</b>", 36, i => $"Участник команды {i} — роль {i}")));
+            Wire(view, "licenses", TextFile(Placeholder("Музыка и материалы", 40, i => $"Источник {i}: лицензия CC BY 4.0, автор {i}")));
+            var scroll = At(UiNode("scroll", view.transform, typeof(ScrollRect)), 0, 20, 900, 560).GetComponent<ScrollRect>();
+            RectTransform viewport = Stretch(UiNode("viewport", scroll.transform, typeof(RectMask2D)));
+            TMP_Text text = Text("text", viewport, "");
+            RectTransform rect = text.rectTransform;
+            rect.anchorMin = new Vector2(0, 1);
+            rect.anchorMax = Vector2.one;
+            rect.pivot = new Vector2(.5f, 1);
+            rect.offsetMin = new Vector2(24, -600);
+            rect.offsetMax = new Vector2(-24, 0);
+            scroll.viewport = viewport;
+            scroll.content = rect;
+            Wire(view, "text", text);
+            Wire(view, "scroll", scroll);
+            Wire(view, "close", At(Button("close", view.transform, "Закрыть"), 380, 320, 160, 40));
+            Wire(view, "menu", At(Button(menuButton, view.transform, "В меню"), -200, -320, 200, 40));
+            UButton sources = At(Button("sources", view.transform, "Музыка и материалы"), 200, -320, 260, 40);
+            Wire(view, "sources", sources);
+            Wire(view, "sourcesLabel", Label(sources));
+            return view;
+        }
+
+        private static string Placeholder(string head, int count, Func<int, string> line) =>
+            head + "\n" + string.Join("\n", Enumerable.Range(1, count).Select(line));
     }
 }

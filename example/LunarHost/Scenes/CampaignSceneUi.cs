@@ -149,24 +149,8 @@ namespace LunarHost
 
         private static CreditsRollView Credits(Transform canvas, ScenePortal portal)
         {
-            var view = Panel("credits", canvas).gameObject.AddComponent<CreditsRollView>();
-            W(view, "teamCredits", TextFile("<b>Лунная база</b>\n" + string.Join("\n", Enumerable.Range(1, 36).Select(i => $"Участник команды {i} — роль {i}"))),
-                "licenses", TextFile("Музыка и материалы\n" + string.Join("\n", Enumerable.Range(1, 40).Select(i => $"Источник {i}: лицензия CC BY 4.0, автор {i}"))));
-            var scroll = At(UiNode("scroll", view.transform, typeof(ScrollRect)), 0, 20, 900, 560).GetComponent<ScrollRect>();
-            RectTransform viewport = Stretch(UiNode("viewport", scroll.transform, typeof(RectMask2D)));
-            TMP_Text text = Text("text", viewport, "");
-            RectTransform rect = text.rectTransform;
-            rect.anchorMin = V2(0, 1);
-            rect.anchorMax = Vector2.one;
-            rect.pivot = V2(.5f, 1);
-            rect.offsetMin = V2(24, -600);
-            rect.offsetMax = V2(-24, 0);
-            scroll.viewport = viewport;
-            scroll.content = rect;
-            Button sources = At(Button("sources", view.transform, "Музыка и материалы"), 200, -320, 260, 40);
-            W(view, "text", text, "scroll", scroll, "close", At(Button("close", view.transform, "Закрыть"), 380, 320, 160, 40),
-                "menu", At(Button("credits.menu", view.transform, "В меню"), -200, -320, 200, 40), "sources", sources,
-                "sourcesLabel", Label(sources), "portal", portal);
+            CreditsRollView view = CreditsRoll("credits", canvas, "credits.menu");
+            Wire(view, "portal", portal);
             view.gameObject.SetActive(false);
             return view;
         }

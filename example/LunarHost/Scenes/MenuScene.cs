@@ -4,6 +4,7 @@ using System.Linq;
 using AlneLin.Prototype;
 using UnityEngine;
 using UnityEngine.UI;
+
 namespace LunarHost
 {
     using static SceneKit;
@@ -113,32 +114,9 @@ namespace LunarHost
             return view;
         }
 
-        private static string Placeholder(string head, int count, Func<int, string> line) =>
-            head + "\n" + string.Join("\n", Enumerable.Range(1, count).Select(line));
-
         private static CreditsRollView Credits(Transform canvas, MainMenuView menu)
         {
-            var view = Panel("creditsRoll", canvas).gameObject.AddComponent<CreditsRollView>();
-            Wire(view, "teamCredits", TextFile(Placeholder("<b>Лунная база</b>", 36, i => $"Участник команды {i} — роль {i}")));
-            Wire(view, "licenses", TextFile(Placeholder("Музыка и материалы", 40, i => $"Источник {i}: лицензия CC BY 4.0, автор {i}")));
-            var scroll = At(UiNode("scroll", view.transform, typeof(ScrollRect)), 0, 20, 900, 560).GetComponent<ScrollRect>();
-            RectTransform viewport = Stretch(UiNode("viewport", scroll.transform, typeof(RectMask2D)));
-            var text = Text("text", viewport, "");
-            var rect = text.rectTransform;
-            rect.anchorMin = new Vector2(0, 1);
-            rect.anchorMax = Vector2.one;
-            rect.pivot = new Vector2(.5f, 1);
-            rect.offsetMin = new Vector2(24, -600);
-            rect.offsetMax = new Vector2(-24, 0);
-            scroll.viewport = viewport;
-            scroll.content = rect;
-            Wire(view, "text", text);
-            Wire(view, "scroll", scroll);
-            Wire(view, "close", At(Button("close", view.transform, "Закрыть"), 380, 320, 160, 40));
-            Wire(view, "menu", At(Button("menu", view.transform, "В меню"), -200, -320, 200, 40));
-            Button sources = At(Button("sources", view.transform, "Музыка и материалы"), 200, -320, 260, 40);
-            Wire(view, "sources", sources);
-            Wire(view, "sourcesLabel", Label(sources));
+            CreditsRollView view = CreditsRoll("creditsRoll", canvas, "menu");
             Wire(menu, "closeCredits", At(Button("closeCredits", view.transform, "×"), 560, 320, 40, 40));
             view.gameObject.SetActive(false);
             return view;
