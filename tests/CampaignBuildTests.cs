@@ -63,6 +63,9 @@ namespace LunarHost.Tests
             Assert.Equal(10f, (view.position - Ground(640, 360)).magnitude, 2);
             Run("scroll -3", "scroll -3", "scroll -3", "scroll -3", "scroll -3", "scroll -3", "scroll -3");
             Assert.Equal(70f, (view.position - Ground(640, 360)).magnitude, 2);
+            Transform unset = new GameObject("unset", typeof(Camera), typeof(PhaseOneCamera)).transform;
+            Run("wait 0.1");
+            Assert.Equal(32f, unset.position.magnitude, 2);
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace LunarHost
             prefabs.gameObject.SetActive(false);
             lamps = Material("instrumentLights");
             lamps.SetColor("_EmissionColor", new Color(.2f, .85f, 1f));
-            shotClip = new AnimationClip { name = "shot", length = .3f };
+            shotClip = new AnimationClip { name = "shot" };
             cargo = Piece("Cargo");
             block = Piece("Block");
 

@@ -163,7 +163,9 @@ namespace AlneLin.Prototype
 
         public static void StopLine()
         {
-            if (Current) Current.SetNarration(null);
+            if (!Current) return;
+            Current.SetNarration(null);
+            Current.duckUntil = 0;
         }
 
         private void OnSceneChanged(Scene previous, Scene current)

@@ -23,7 +23,7 @@ namespace AlneLin.Prototype
         [SerializeField]
         private float minZoom = 5f;
         [SerializeField]
-        private float maxZoom = 22f;
+        private float maxZoom = 32f;
         [SerializeField]
         private float pitch = 36f;
         [SerializeField]

@@ -103,10 +103,8 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Object
     {
-        [SerializeField] private float m_Length;
-
-        // Settable in the stand-in so the host can give a blank clip its duration.
-        public float length { get => m_Length; set => m_Length = Mathf.Max(0f, value); }
+        // No curves are authored in the stand-in, so a clip lasts no time, as a blank clip does.
+        public float length => 0f;
 
         // Nothing is animated in the stand-in: sampling a clip leaves the object as it is.
         public void SampleAnimation(GameObject go, float time) { }

@@ -446,7 +446,7 @@ namespace AlneLin.Prototype
             if (kind is BuildingKind.IceDrill or BuildingKind.Relay)
             {
                 PhaseOneBuilding production = FindBuilt(kind, PlacementCircuit);
-                if (production is not null)
+                if (production is not null && !production.Removing)
                 {
                     FinishPlacement();
                     Select(production);
