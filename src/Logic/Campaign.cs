@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace AlneLin.Prototype
 {

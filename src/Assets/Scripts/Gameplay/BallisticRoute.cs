@@ -1,6 +1,3 @@
-using UnityEngine;
-using UnityEngine.Serialization;
-
 namespace AlneLin.Prototype
 {
     public enum RouteState

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace AlneLin.Prototype
 {
     public enum ProductionCircuit { First, Second }
