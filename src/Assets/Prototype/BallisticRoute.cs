@@ -21,7 +21,7 @@ namespace AlneLin.Prototype
         private TrajectoryGuide guide;
         private bool manual;
         private bool automatic;
-        private float nextShot, minimumShotInterval = 0.55f, aimSettledAt;
+        private float nextShot, minimumShotInterval = DefaultShotInterval, aimSettledAt;
         public float Power { get; private set; } = 8f;
         public const float MinPower = 1, MaxPower = 20;
         private const int PreviewPointCount = 81;

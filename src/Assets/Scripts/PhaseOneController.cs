@@ -30,8 +30,8 @@ namespace AlneLin.Prototype
             dispatchMode.onClick.AddListener(phase.ToggleAutomaticDispatch);
             turnLeft.onClick.AddListener(() => phase.TurnSelected(-2f));
             turnRight.onClick.AddListener(() => phase.TurnSelected(2f));
-            shotPower.minValue = 1f;
-            shotPower.maxValue = 20f;
+            shotPower.minValue = BallisticRoute.MinPower;
+            shotPower.maxValue = BallisticRoute.MaxPower;
             shotPower.onValueChanged.AddListener(phase.SetSelectedPower);
             demolish.onClick.AddListener(phase.DemolishSelected);
         }

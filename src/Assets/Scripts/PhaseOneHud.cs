@@ -128,10 +128,10 @@ namespace AlneLin.Prototype
 
         private void RefreshObjectives()
         {
-            var sites = phase.Samples; var siteQuota = 4;
-            var oxygen = phase.Oxygen; var oxygenQuota = 6;
-            if (phase.PeakPhaseUnlocked) { sites = phase.PeakSamples; siteQuota = 10; oxygen = phase.PeakOxygen; oxygenQuota = 8; }
-            else if (phase.IcePhaseUnlocked) { sites = phase.IcePhaseSamples; siteQuota = 6; }
+            var sites = phase.Samples; var siteQuota = PhaseOneController.SampleQuota;
+            var oxygen = phase.Oxygen; var oxygenQuota = PhaseOneController.IcePhaseQuota;
+            if (phase.PeakPhaseUnlocked) { sites = phase.PeakSamples; siteQuota = PhaseOneController.PeakSampleQuota; oxygen = phase.PeakOxygen; oxygenQuota = PhaseOneController.PeakOxygenQuota; }
+            else if (phase.IcePhaseUnlocked) { sites = phase.IcePhaseSamples; siteQuota = PhaseOneController.IcePhaseQuota; }
             if (stageLabel) stageLabel.text = $"{(CampaignDifficulty.Hard ? "ХАРД" : "ОБЫЧНЫЙ")}  ·  ФАЗА 0{phase.Stage} / 03";
             objective.text = $"<sprite name=\"MineralSample\"> Образцы  {Mathf.Min(sites, siteQuota)}/{siteQuota}";
             if (phase.IcePhaseUnlocked)

@@ -644,9 +644,9 @@ namespace AlneLin.Prototype
         {
             if (Time.time < nextConstructionShot ||
                 !constructionQueue.TryPeek(out ConstructionSite tower)) return;
-            LaunchAngle angle = (LaunchAngle)(tower.Template.Kind == BuildingKind.IceDrill
-                ? 70
-                : 45);
+            LaunchAngle angle = tower.Template.Kind == BuildingKind.IceDrill
+                ? LaunchAngle.High
+                : LaunchAngle.Standard;
             if (constructionLauncher.Angle != angle)
                 constructionLauncher.SelectAngle(angle);
             if (tower.TryDispatch(constructionLauncher))
