@@ -220,7 +220,7 @@ namespace AlneLin.Prototype
                     ? traffic.DepartureInterval(trajectory.InitialVelocity) : 0f;
                 Launcher.nextShot = Time.time + Mathf.Max(minimumShotInterval, departureDelay);
             }
-            Vector3? landingPoint = destination == null ? (Vector3?)FindLandingPoint(trajectory) : null;
+            Vector3? landingPoint = destination == null ? FindLandingPoint(trajectory) : null;
 
             var instance = Instantiate(cargoPrefab, trajectory.PositionAt(0), Quaternion.identity, transform);
             var flight = new CargoFlight(trajectory, cargo, instance, destination,

@@ -195,10 +195,7 @@ namespace AlneLin.Prototype
             {
                 alternateRadio.Stop();
                 retiringRadio     = radio;
-                AudioSource incoming = alternateRadio;
-                AudioSource outgoing = radio;
-                radio = incoming;
-                alternateRadio = outgoing;
+                (radio, alternateRadio) = (alternateRadio, radio);
             }
             radio.clip = playlist[track];
             radio.volume = 0;

@@ -207,7 +207,7 @@ namespace AlneLin.Prototype
         private int TotalBuilt()
         {
             int total = 0;
-            foreach (BuildingKind kind in (BuildingKind[])System.Enum.GetValues(typeof(BuildingKind))) total += phase.BuiltCount(kind);
+            foreach (BuildingKind kind in System.Enum.GetValues(typeof(BuildingKind))) total += phase.BuiltCount(kind);
             return total;
         }
 

@@ -687,7 +687,7 @@ namespace AlneLin.Prototype
         private void SetExportRoute(BallisticRoute route, Transform primary,
             SecondaryShipIntake secondary)
         {
-            MonoBehaviour intake = secondary ? (MonoBehaviour)secondary : ship;
+            MonoBehaviour intake = secondary ? secondary : ship;
             route.SetDestination(secondary ? secondary.transform : primary, intake);
         }
 
