@@ -90,10 +90,10 @@ namespace AlneLin.Prototype
                     var floor = new Plane(Vector3.up, focus);
                     Ray before = view.ScreenPointToRay(previousPointer);
                     Ray now = view.ScreenPointToRay(pointer);
-                    if (floor.Raycast(before, out float closer)
-                        && floor.Raycast(now, out float farther))
+                    if (floor.Raycast(before, out float beforeDistance)
+                        && floor.Raycast(now, out float nowDistance))
                     {
-                        focus += before.GetPoint(closer) - now.GetPoint(farther);
+                        focus += before.GetPoint(beforeDistance) - now.GetPoint(nowDistance);
                     }
                 }
                 previousPointer = pointer;

@@ -83,8 +83,8 @@ namespace AlneLin.Prototype
             if (phase.PeakPhaseUnlocked)
             {
                 var next = phase.PlacementCircuit == ProductionCircuit.First ? "2" : "1";
-                var firstNumber = current == ProductionCircuit.First ? 1 : 2;
-                circuitLabel.text = $"Цепочка {firstNumber}  ·  переключить на {next}";
+                var currentNumber = current == ProductionCircuit.First ? 1 : 2;
+                circuitLabel.text = $"Цепочка {currentNumber}  ·  переключить на {next}";
                 var sample = phase.SecondarySampleDelivered ? "да" : "нет";
                 var oxygen = phase.SecondaryOxygenDelivered ? "да" : "нет";
                 traffic.text = CampaignDifficulty.Hard
@@ -128,12 +128,12 @@ namespace AlneLin.Prototype
 
         private void RefreshObjectives()
         {
-            var sites = phase.Samples; var siteQuota = PhaseOneController.SampleQuota;
+            var samples = phase.Samples; var sampleQuota = PhaseOneController.SampleQuota;
             var oxygen = phase.Oxygen; var oxygenQuota = PhaseOneController.IcePhaseQuota;
-            if (phase.PeakPhaseUnlocked) { sites = phase.PeakSamples; siteQuota = PhaseOneController.PeakSampleQuota; oxygen = phase.PeakOxygen; oxygenQuota = PhaseOneController.PeakOxygenQuota; }
-            else if (phase.IcePhaseUnlocked) { sites = phase.IcePhaseSamples; siteQuota = PhaseOneController.IcePhaseQuota; }
+            if (phase.PeakPhaseUnlocked) { samples = phase.PeakSamples; sampleQuota = PhaseOneController.PeakSampleQuota; oxygen = phase.PeakOxygen; oxygenQuota = PhaseOneController.PeakOxygenQuota; }
+            else if (phase.IcePhaseUnlocked) { samples = phase.IcePhaseSamples; sampleQuota = PhaseOneController.IcePhaseQuota; }
             if (stageLabel) stageLabel.text = $"{(CampaignDifficulty.Hard ? "ХАРД" : "ОБЫЧНЫЙ")}  ·  ФАЗА 0{phase.Stage} / 03";
-            objective.text = $"<sprite name=\"MineralSample\"> Образцы  {Mathf.Min(sites, siteQuota)}/{siteQuota}";
+            objective.text = $"<sprite name=\"MineralSample\"> Образцы  {Mathf.Min(samples, sampleQuota)}/{sampleQuota}";
             if (phase.IcePhaseUnlocked)
                 objective.text += $"\n<sprite name=\"Oxygen\"> Кислород  {Mathf.Min(oxygen, oxygenQuota)}/{oxygenQuota}";
             else
@@ -142,7 +142,7 @@ namespace AlneLin.Prototype
                     "\nДоставьте стройблок на склад";
                 objective.text += $"\nПереработчики  {Mathf.Min(phase.BuiltCount(BuildingKind.Processor), 2)}/2";
             }
-            if (samplesMeter) samplesMeter.fillAmount = (float)sites / siteQuota;
+            if (samplesMeter) samplesMeter.fillAmount = (float)samples / sampleQuota;
             if (oxygenMeter) { oxygenMeter.transform.parent.gameObject.SetActive(phase.IcePhaseUnlocked);
                 oxygenMeter.fillAmount = (float)oxygen / oxygenQuota; }
         }
@@ -173,18 +173,18 @@ namespace AlneLin.Prototype
 
         private void RefreshMapLabels()
         {
-            GetMapLabel(phase.StorageAnchor, "Орбита-ЦУП · склад");
-            GetMapLabel(phase.ShipAnchor, "Ковчег-7");
+            UpdateMapLabel(phase.StorageAnchor, "Орбита-ЦУП · склад");
+            UpdateMapLabel(phase.ShipAnchor, "Ковчег-7");
             foreach (var building in phase.Buildings)
             {
                 var label = BuildingName(building.Kind);
                 if (phase.PeakPhaseUnlocked && building.Kind != BuildingKind.SolarPanel)
                     label = (building.Circuit == ProductionCircuit.Second ? "К2 · " : "К1 · ") + label;
-                GetMapLabel(building.transform, label);
+                UpdateMapLabel(building.transform, label);
             }
         }
 
-        private void GetMapLabel(Transform target, string name)
+        private void UpdateMapLabel(Transform target, string name)
         {
             if (!buildingLabels.TryGetValue(target, out var label))
             {

@@ -41,9 +41,9 @@ namespace AlneLin.Prototype
             }
             else if (receivePoint && receivePoint.GetComponentInChildren<ICargoArrivalFeedback>() != null)
             {
-                float emberScale = cargo == CargoType.Regolith || cargo == CargoType.ConstructionBlock
+                float captureScale = cargo == CargoType.Regolith || cargo == CargoType.ConstructionBlock
                     ? 2.5f : cargo == CargoType.Oxygen ? 1f : 1.5f;
-                captureTime = Mathf.Clamp(trajectory.ImpactSpeed * emberScale * 0.017f, 0.08f, 0.42f);
+                captureTime = Mathf.Clamp(trajectory.ImpactSpeed * captureScale * 0.017f, 0.08f, 0.42f);
             }
             MissionAudio.Play(AudioCue.Shot, trajectory.PositionAt(0f));
             if (launchPoint)

@@ -206,8 +206,8 @@ namespace AlneLin.Prototype
             Vector2 position = mouse.position.ReadValue();
             bool overUi = IsOverUi(position);
             Ray ray = view.ScreenPointToRay(position);
-            PhaseOneBuilding map = overUi || placing || finale.Active ? null : BuildingAt(ray);
-            SetHoveredBuilding(map && !map.Removing ? map : null);
+            PhaseOneBuilding building = overUi || placing || finale.Active ? null : BuildingAt(ray);
+            SetHoveredBuilding(building && !building.Removing ? building : null);
             if (!placing && !clicked) return;
 
             if (finale.Active)
@@ -222,7 +222,7 @@ namespace AlneLin.Prototype
             }
             else if (!overUi)
             {
-                SelectFromMap(ray, map);
+                SelectFromMap(ray, building);
             }
         }
 
@@ -643,16 +643,16 @@ namespace AlneLin.Prototype
         private void DispatchConstruction()
         {
             if (Time.time < nextConstructionShot ||
-                !constructionQueue.TryPeek(out ConstructionSite tower)) return;
-            LaunchAngle angle = tower.Template.Kind == BuildingKind.IceDrill
+                !constructionQueue.TryPeek(out ConstructionSite site)) return;
+            LaunchAngle angle = site.Template.Kind == BuildingKind.IceDrill
                 ? LaunchAngle.High
                 : LaunchAngle.Standard;
             if (constructionLauncher.Angle != angle)
                 constructionLauncher.SelectAngle(angle);
-            if (tower.TryDispatch(constructionLauncher))
+            if (site.TryDispatch(constructionLauncher))
             {
                 nextConstructionShot = Time.time + ConstructionInterval;
-                if (tower.AllBlocksDispatched) constructionQueue.Dequeue();
+                if (site.AllBlocksDispatched) constructionQueue.Dequeue();
             }
         }
 
