@@ -1,4 +1,3 @@
-#nullable disable
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
